@@ -1,0 +1,33 @@
+using System.ComponentModel;
+using System.Configuration;
+using System.Configuration.Install;
+using System.Diagnostics;
+
+namespace OBMETRO.Tracing {
+    [RunInstaller(true)]
+    public class Installer : System.Configuration.Install.Installer {
+        private EventLogInstaller _installer;
+
+        /// <summary>
+        /// Reads TraceConfig from the configuration of the process running the installer. Without
+        /// that section no event log source is registered.
+        /// </summary>
+        public Installer() {
+            //Call the installer and uninstall routines.
+            Config config = (Config)ConfigurationManager.GetSection("TraceConfig");
+            if (config != null) {
+                _installer = new EventLogInstaller();
+                _installer.Source = config.EventLogSource;
+                _installer.Log = config.EventLogName;
+                Installers.Add(_installer);
+            }
+        }
+        #region Make this a real program 
+        /// <summary>
+        /// An empty entry point lets the assembly build as an executable for install tools.
+        /// </summary>
+        public static void Main() {
+        }
+        #endregion
+    }
+}
