@@ -1,3 +1,4 @@
+using System.Collections;
 using System.ComponentModel;
 using System.Configuration;
 using System.Configuration.Install;
@@ -21,6 +22,15 @@ namespace OBMETRO.Tracing {
                 _installer.Log = config.EventLogName;
                 Installers.Add(_installer);
             }
+        }
+        /// <summary>
+        /// Mono's EventLogInstaller does not create the source, so it is created here when the
+        /// nested installers left it missing.
+        /// </summary>
+        public override void Install(IDictionary stateSaver) {
+            base.Install(stateSaver);
+            if (_installer != null && !EventLog.SourceExists(_installer.Source))
+                EventLog.CreateEventSource(_installer.Source, _installer.Log);
         }
         #region Make this a real program 
         /// <summary>

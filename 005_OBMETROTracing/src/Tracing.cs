@@ -26,7 +26,15 @@ namespace OBMETRO.Tracing {
         [Description("Turns on verbose output.")]
         Verbose = 4,
         [Description("Turns on all output.")]
-        All = 2
+        All = 2,
+        [Description("Method entry and exit, below verbose.")]
+        Method = 3,
+        [Description("Debugging output, between verbose and informational.")]
+        Debug = 5,
+        [Description("Turns on informational level output.")]
+        Information = Info,
+        [Description("Passed checks, between informational and error.")]
+        Pass = 7
     }
     #endregion
     public static class Tracing {
@@ -53,7 +61,7 @@ namespace OBMETRO.Tracing {
                         //Send a message to the queue saying that this app needs the queue
                         //This would use some Management queue
                         SendManagementMessage(_config.QueueName, "add");
-                        _mq = new MessageQueue(_config.QueueServer + "\\" + _config.QueueName, false, false, QueueAccessMode.Send);
+                        _mq = new MessageQueue(_config.QueueServer + "\\" + _config.QueueName, QueueAccessMode.Send);
                     }
                     // Must be last so that settings are saved.
                     _emptyConfig = false;
@@ -242,7 +250,7 @@ namespace OBMETRO.Tracing {
             return false;
         }
         private static void SendManagementMessage(string queueName, string action) {
-            MessageQueue q = new MessageQueue(_config.QueueServer + "\\" + MANAGEMENT_QUEUE, false, false, QueueAccessMode.Send);
+            MessageQueue q = new MessageQueue(_config.QueueServer + "\\" + MANAGEMENT_QUEUE, QueueAccessMode.Send);
             if (q != null) {
                 lock (q) {
                     try {

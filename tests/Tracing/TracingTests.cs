@@ -1,0 +1,125 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Messaging;
+using System.Threading;
+using OBMETRO.Tracing;
+using Xunit;
+using TraceLevel = OBMETRO.Tracing.TraceLevel;
+
+namespace OBMETRO.Tests.Tracing {
+    /// <summary>
+    /// Tracing keeps its configuration in static fields, so each test runs it in a fresh
+    /// AppDomain whose .config holds the TraceConfig section under test.
+    /// </summary>
+    public class TracingTests {
+        internal static string RunInDomain(string traceConfig, CrossAppDomainDelegate body) {
+            string folder = Path.Combine(Path.GetTempPath(), "obmetro-trace-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string config = Path.Combine(folder, "domain.config");
+            File.WriteAllText(config, "<?xml version=\"1.0\"?><configuration><configSections>" +
+                "<section name=\"TraceConfig\" type=\"OBMETRO.Tracing.Config, OBMETRO.Tracing\"/></configSections>" +
+                traceConfig.Replace("$DIR", folder) + "</configuration>");
+            AppDomain domain = AppDomain.CreateDomain("trace", null, new AppDomainSetup {
+                ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            try {
+                domain.SetData("dir", folder);
+                domain.DoCallBack(body);
+            } finally {
+                AppDomain.Unload(domain);
+            }
+            return folder;
+        }
+
+        static string Today(string name) {
+            return name + "." + DateTime.Now.ToString("yyyy-MM-dd") + ".log";
+        }
+
+        public class LoudQuiet { public static void Say() { OBMETRO.Tracing.Tracing.Trace(TraceLevel.Error, "forced {0}", 1); } }
+        public class SoftQuiet { public static void Say() { OBMETRO.Tracing.Tracing.Trace(TraceLevel.Error, "excluded {0}", 2); } }
+
+        static void WriteFiles() {
+            Thread worker = new Thread(WriteFilesOnWorker) { Name = "worker" };
+            worker.Start();
+            worker.Join();
+        }
+
+        static void WriteFilesOnWorker() {
+            OBMETRO.Tracing.Tracing.Trace(TraceLevel.Verbose, "verbose {0}", "kept");
+            OBMETRO.Tracing.Tracing.Trace(TraceLevel.Method, "method dropped");
+            OBMETRO.Tracing.Tracing.Trace(TraceLevel.Pass, "pass kept");
+            LoudQuiet.Say();
+            SoftQuiet.Say();
+            OBMETRO.Tracing.Tracing.TraceLog("logged {0}", 3);
+            OBMETRO.Tracing.Tracing.TraceSpecial("CARD", "special {0}", 4);
+            OBMETRO.Tracing.Tracing.Stop();
+        }
+
+        [Fact]
+        public void TraceLogAndSpecialGoToTheirFilesAsTheConfigSays() {
+            string dir = RunInDomain("<TraceConfig WriteLogToFile=\"true\" WriteTraceToFile=\"true\" WriteSpecialToFile=\"true\" " +
+                "LogFile=\"$DIR/trace.log\" TraceLevel=\"verbose\" DoNotLogClasses=\"Quiet\" ForcedLogClasses=\"LoudQuiet\" ThreadsInFiles=\"true\"/>",
+                WriteFiles);
+            string[] lines = File.ReadAllLines(Path.Combine(dir, Today("trace")));
+            Assert.Contains(lines, l => l.Contains("worker(") && l.Contains("[OBMETRO.Tests.Tracing.TracingTests] [WriteFilesOnWorker]") && l.Contains("Verbose [verbose kept]"));
+            Assert.Contains(lines, l => l.Contains("Pass [pass kept]"));
+            Assert.Contains(lines, l => l.Contains("TracingTests+LoudQuiet] [Say]") && l.Contains("[forced 1]"));
+            Assert.DoesNotContain(lines, l => l.Contains("method dropped") || l.Contains("excluded 2"));
+            Assert.Contains(lines, l => l.EndsWith("[logged 3]"));
+            string special = File.ReadAllText(Path.Combine(dir, "CARD_worker", Today("trace")));
+            Assert.Contains("[special 4]", special);
+        }
+
+        static void StartWrites() {
+            OBMETRO.Tracing.Tracing.Start();
+            OBMETRO.Tracing.Tracing.Trace(TraceLevel.Error, "written by the writer thread");
+            string file = Path.Combine((string)AppDomain.CurrentDomain.GetData("dir"), Today("trace"));
+            for (int i = 0; i < 50 && !File.Exists(file); i++) Thread.Sleep(100);
+            AppDomain.CurrentDomain.SetData("written", File.Exists(file) ? File.ReadAllText(file) : "");
+            OBMETRO.Tracing.Tracing.Stop();
+        }
+
+        [Fact]
+        public void StartRunsTheWriterAndAMissingLevelTurnsTraceOff() {
+            string dir = RunInDomain("<TraceConfig WriteTraceToFile=\"true\" LogFile=\"$DIR/trace.log\" TraceLevel=\"error\"/>", StartWrites);
+            Assert.Contains("written by the writer thread", File.ReadAllText(Path.Combine(dir, Today("trace"))));
+            dir = RunInDomain("<TraceConfig WriteTraceToFile=\"true\" LogFile=\"$DIR/trace.log\" RollingFile=\"false\"/>", WriteFiles);
+            Assert.False(File.Exists(Path.Combine(dir, "trace.log")));
+        }
+
+        static void SendToQueue() {
+            OBMETRO.Tracing.Tracing.Trace(TraceLevel.Error, "to the queue {0}", 5);
+            OBMETRO.Tracing.Tracing.TraceSpecial("CARD", "special to the queue");
+        }
+
+        [Fact]
+        public void WriteToQueuesSendsEachEntryToTheQueue() {
+            string queueName = "MibeVelTest" + Guid.NewGuid().ToString("N");
+            RunInDomain("<TraceConfig WriteToQueues=\"true\" LogFile=\"$DIR/trace.log\" TraceLevel=\"error\" QueueName=\"" + queueName + "\"/>", SendToQueue);
+            using (MessageQueue queue = new MessageQueue(@".\" + queueName, QueueAccessMode.Receive)) {
+                queue.Formatter = new XmlMessageFormatter(new[] { typeof(string) });
+                string first = (string)queue.Receive(TimeSpan.FromSeconds(5)).Body;
+                string second = (string)queue.Receive(TimeSpan.FromSeconds(5)).Body;
+                Assert.Contains("<level>Error</level>", first);
+                Assert.Contains("<text>to the queue 5</text>", first);
+                Assert.Contains("<method>SendToQueue</method>", first);
+                Assert.Contains("<special>CARD</special>", second);
+            }
+        }
+
+        static void InstallAndLog() {
+            new Installer().Install(new Hashtable());
+            OBMETRO.Tracing.Tracing.TraceLog("to the event log {0}", 6);
+        }
+
+        [Fact]
+        public void TheInstallerRegistersTheSourceAndTraceLogWritesToTheEventLog() {
+            string log = Guid.NewGuid().ToString("N").Substring(0, 8), source = "OBMETROTest" + log;
+            RunInDomain("<TraceConfig LogFile=\"$DIR/trace.log\" EventLogSource=\"" + source + "\" EventLogName=\"" + log + "\"/>", InstallAndLog);
+            Assert.True(EventLog.SourceExists(source));
+            Assert.Contains(new EventLog(log).Entries.Cast<EventLogEntry>(), e => e.Message.Contains("[to the event log 6]"));
+        }
+    }
+}
