@@ -724,10 +724,9 @@ namespace OBMETRO.Controls
             if (_sec < 1)
             {
                 _timer.Enabled = false;
-                // The timed-out result is _result, which is OK here, not the default button's
-                // result; the FormClosing handler only swaps in the default button's result when
-                // the form is closing with Cancel.
-                _form.DialogResult = _result;
+                // The timed-out result is the default button's result, or OK (_result) when no
+                // single button is the default.
+                _form.DialogResult = _button == null ? _result : _button.DialogResult;
                 _form.Close();
             }
             else
