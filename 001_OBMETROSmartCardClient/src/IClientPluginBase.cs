@@ -47,7 +47,15 @@ namespace OBMETRO.SmartCard.Client.Plugins
         /// <summary>
         /// Declared last, ProxyWait takes the highest value of this enum.
         /// </summary>
-        ProxyWait
+        ProxyWait,
+        /// <summary>
+        /// Other names for the states above.
+        /// </summary>
+        Connected = Online,
+        Ready = Online,
+        Disconnected = Offline,
+        FindingConnection = ProxyWait,
+        Connecting = Retrying
     }
     /// <summary>
     /// What type of display a Data Plugin can produce.
@@ -74,7 +82,11 @@ namespace OBMETRO.SmartCard.Client.Plugins
         /// <summary>
         /// A maximised window
         /// </summary>
-        MaxWindow
+        MaxWindow,
+        /// <summary>
+        /// The card data is kept for the next plugin.
+        /// </summary>
+        PreserveCardData
     }
     /// <summary>
     /// True is zero, so a default TriState reads as True rather than Unknown; check this before
@@ -733,7 +745,7 @@ namespace OBMETRO.SmartCard.Client.Plugins
     /// <summary>
     /// Pass an Exception to a Plugin through this Payload.
     /// </summary>
-    public class PluginMessageEventArgs : EventArgs
+    public partial class PluginMessageEventArgs : EventArgs
     {
         #region Properties
         /// <summary>
@@ -746,7 +758,7 @@ namespace OBMETRO.SmartCard.Client.Plugins
     /// <summary>
     /// Pass Boolean data to and from a Plugin through this Payload.
     /// </summary>
-    public class BooleanEventArgs : EventArgs
+    public partial class BooleanEventArgs : EventArgs
     {
         #region Properties
         /// <summary>
@@ -758,41 +770,35 @@ namespace OBMETRO.SmartCard.Client.Plugins
     /// <summary>
     /// Request proxy information from the consuming firmware.
     /// </summary>
-    public class OnlineProxyEventArgs : EventArgs
+    public partial class OnlineProxyEventArgs : EventArgs
     {
         #region Properties
         /// <summary>
         /// Handlers fill in the user name, password and optional domain for the given proxy
-        /// address.
+        /// address. ProxyAddress and Username are the same values as Url and UserName.
         /// </summary>
-        public string ProxyAddress { get; set; }
-        public string Username { get; set; }
-        public string Password { get; set; }
-        public string Domain { get; set; }
+        public string ProxyAddress { get { return Url; } set { Url = value; } }
+        public string Username { get { return UserName; } set { UserName = value; } }
         #endregion
     }
     /// <summary>
     /// Payload in order to notify the consuming firmware of a new Skin.
     /// </summary>
-    public class OnlineSkinEventArgs : EventArgs
+    public partial class OnlineSkinEventArgs : EventArgs
     {
         #region Properties
         /// <summary>
         /// Skin sent by the server when it differs from the current one.
         /// </summary>
-        public Skin CurrentSkin { get; set; }
+        public Skin CurrentSkin { get { return _skin; } set { _skin = value; } }
         #endregion
     }
     /// <summary>
     /// Payload in order to notify the consuming firmware of a status change.
     /// </summary>
-    public class OnlineStatusEventArgs : EventArgs
+    public partial class OnlineStatusEventArgs : EventArgs
     {
         #region Properties
-        /// <summary>
-        /// New status after the change.
-        /// </summary>
-        public OnlineStatus Status { get; set; }
         #endregion
     }
     /// <summary>
@@ -829,7 +835,7 @@ namespace OBMETRO.SmartCard.Client.Plugins
     /// <summary>
     /// Signal an event to the conusming firmware.
     /// </summary>
-    public class PluginEventArgs : EventArgs
+    public partial class PluginEventArgs : EventArgs
     {
         #region Properties
         /// <summary>
@@ -854,13 +860,9 @@ namespace OBMETRO.SmartCard.Client.Plugins
     /// <summary>
     /// Signal that the Data Plugin has data to print. 
     /// </summary>
-    public class DataPluginPayloadEventArgs : EventArgs
+    public partial class DataPluginPayloadEventArgs : EventArgs
     {
         #region Properties
-        /// <summary>
-        /// Name and value pairs to print or save.
-        /// </summary>
-        public System.Collections.Generic.KeyValuePair<string, object>[] Payload { get; set; }
         #endregion
     }
     #endregion

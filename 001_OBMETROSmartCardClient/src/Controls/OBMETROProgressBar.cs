@@ -424,7 +424,7 @@ namespace OBMETRO.SmartCard.Client.Controls
   /// <summary>
   /// Draw the border that encloses the control.
   /// </summary>
-  protected void DrawBorder(Graphics g)
+  protected void DrawBorder(System.Drawing.Graphics g)
 		{
 			Rectangle borderShape = new Rectangle(0,0,ClientRectangle.Width - 1,ClientRectangle.Height - 1);
 			g.DrawRectangle(new Pen(this.BorderColor, 1.0f), borderShape);
@@ -433,7 +433,7 @@ namespace OBMETRO.SmartCard.Client.Controls
   /// <summary>
   /// Draws the control's text.
   /// </summary>
-  protected void DrawText(Graphics g)
+  protected void DrawText(System.Drawing.Graphics g)
 		{
 			if(this._displayType == ProgressDisplay.None) return;
 			// Returns early on an empty range, which also guards the division in the percent text.

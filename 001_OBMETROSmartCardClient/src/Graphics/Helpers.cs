@@ -68,7 +68,7 @@ namespace OBMETRO.SmartCard.Client.Graphics
 
 			try
 			{
-				OBMETRO.SmartCard.Client.Configuration.Config cfg = (OBMETRO.SmartCard.Client.Configuration.Config)ConfigurationManager.GetSection("ColourConfig");
+				OBMETRO.SmartCard.Client.Graphics.Config cfg = (OBMETRO.SmartCard.Client.Graphics.Config)ConfigurationManager.GetSection("ColourConfig");
 				if (cfg != null && !string.IsNullOrEmpty(cfg.Colours))
 					SetColours(cfg.Colours);
 			}

@@ -50,7 +50,7 @@ namespace OBMETRO.SmartCard.Client.Plugins
 	/// <summary>
 	/// A boolean event args
 	/// </summary>
-	public class BooleanEventArgs : EventArgs
+	public partial class BooleanEventArgs : EventArgs
 	{
 		private bool _okay;
 

@@ -55,8 +55,7 @@ namespace OBMETRO.SmartCard.Client.Plugins
     /// Defines serialised card data and the actions that are required to access any data 
     /// stored on that card's device.
     /// </summary>
-    [Serializable]
-    public class DataPayload
+    public partial class DataPayload
     {
         #region Properties
         /// <summary>
@@ -76,11 +75,6 @@ namespace OBMETRO.SmartCard.Client.Plugins
         /// </summary>
         public Guid ReaderID { get; set; }
 
-        /// <summary>
-        /// A collection of instructions and associated parameters that tell the 
-        /// plugin how to communicate with a card or service.
-        /// </summary>
-        public CommandList CommandList { get; set; }
         /// <summary>
         /// Data that has been determined by commands in the Command List.
         /// </summary>
@@ -111,7 +105,7 @@ namespace OBMETRO.SmartCard.Client.Plugins
         /// <summary>
         /// Commands in the order they should run.
         /// </summary>
-        public Command[] Commands { get; set; }
+        public SmartcardCommand[] Commands { get; set; }
         #endregion
     }
 
@@ -129,6 +123,22 @@ namespace OBMETRO.SmartCard.Client.Plugins
         /// </summary>
         public Argument[] Arguments { get; set; }
         #endregion
+    }
+
+    /// <summary>
+    /// One value that a command in the Command List produced.
+    /// </summary>
+    [Serializable]
+    public class Argument
+    {
+    }
+
+    /// <summary>
+    /// A card image that a data plugin is asked to produce.
+    /// </summary>
+    [Serializable]
+    public class CardImageRequest
+    {
     }
 
     /// <summary>

@@ -9,7 +9,7 @@ namespace OBMETRO.SmartCard.Client.Plugins
 	/// </summary>
 	[Serializable]
 	[System.ComponentModel.Description("A data structure that is passed around in the processing loop of each Data Plugin so that the client can keep track of progress and other key data.")]
-	public class DataPayload : IDisposable
+	public partial class DataPayload : IDisposable
 	{
 		Guid _transactionID;
 

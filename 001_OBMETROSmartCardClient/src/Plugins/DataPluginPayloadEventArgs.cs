@@ -7,7 +7,7 @@ namespace OBMETRO.SmartCard.Client.Plugins
 	/// An event raised by a Data Plugin for data passing.
 	/// </summary>
 	[Description("An event raised by a Data Plugin for data passing.")]
-	public class DataPluginPayloadEventArgs : EventArgs
+	public partial class DataPluginPayloadEventArgs : EventArgs
 	{
 		DataPayload _payload;
 		ClientDataBase _plugin;

@@ -7,7 +7,7 @@ namespace OBMETRO.SmartCard.Client.Plugins
 	/// An Online event that requests proxy information from the client software.
 	/// </summary>
 	[Description("An Online event that requests proxy information from the client software.")]
-	public class OnlineProxyEventArgs : EventArgs
+	public partial class OnlineProxyEventArgs : EventArgs
 	{
 		string _user;
 		string _pass;
@@ -68,7 +68,7 @@ namespace OBMETRO.SmartCard.Client.Plugins
 	/// An Online event that alters the display skin of the client software.
 	/// </summary>
 	[Description("An Online event that alters the display skin of the client software.")]
-	public class OnlineSkinEventArgs : EventArgs
+	public partial class OnlineSkinEventArgs : EventArgs
 	{
 		Skin _skin;
 
@@ -98,7 +98,7 @@ namespace OBMETRO.SmartCard.Client.Plugins
 	/// An Online event to inform the client software of any status change in an Online Plugin.
 	/// </summary>
 	[Description("An Online event to inform the client software of any status change in an Online Plugin.")]
-	public class OnlineStatusEventArgs : EventArgs
+	public partial class OnlineStatusEventArgs : EventArgs
 	{
 		ClientOnlineBase _plugin;
 		OnlineStatus _status;

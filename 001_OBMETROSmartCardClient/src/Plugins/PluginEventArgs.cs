@@ -7,7 +7,7 @@ namespace OBMETRO.SmartCard.Client.Plugins
 	/// An event that is raised by a Plugin.
 	/// </summary>
 	[Description("An event that is raised by a Plugin.")]
-	public class PluginEventArgs : EventArgs
+	public partial class PluginEventArgs : EventArgs
 	{
 		ClientPluginBase _plugin;
 
@@ -38,7 +38,7 @@ namespace OBMETRO.SmartCard.Client.Plugins
 	/// An event that is raised by a Plugin.
 	/// </summary>
 	[Description("An event that is raised by a Plugin.")]
-	public class PluginMessageEventArgs : EventArgs
+	public partial class PluginMessageEventArgs : EventArgs
 	{
 		string _message;
 		ClientPluginBase _plugin;

@@ -21,7 +21,19 @@ namespace OBMETRO.SmartCard.Client.Plugins
         Launch_URL,
         General,
         Print_Job_Ok,
-        Get_Skin
+        Get_Skin,
+        /// <summary>
+        /// The conversation with the card is over.
+        /// </summary>
+        Finished,
+        /// <summary>
+        /// The server sent a new skin.
+        /// </summary>
+        SkinChange,
+        /// <summary>
+        /// Another name for Card_Access.
+        /// </summary>
+        APDU = Card_Access
     }
     #endregion
     #region Interfaces
