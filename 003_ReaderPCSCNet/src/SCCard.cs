@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Security.Cryptography;
 using System.Text;
+using OBMETRO;
 using OBMETRO.SmartCard.Client;
 using OBMETRO.Tracing;
 
@@ -26,7 +27,7 @@ namespace ReaderPCSCNet
         private Byte[] _cleanedATR;
 
         private Byte[] _cardSerial;
-        private static Boolean _useExclusive = true;
+        private static Boolean _useExclusive = ReadConfig();
             
 
         /// <summary>
