@@ -735,7 +735,7 @@ namespace OBMETRO.SmartCard.Client.Online
                 {
                     try
                     {
-                        string fullPath = System.IO.Path.GetFullPath(Assembly.GetExecutingAssembly().CodeBase.Substring(8));
+                        string fullPath = System.IO.Path.GetFullPath(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
 
                         fullPath = System.IO.Path.GetDirectoryName(fullPath);
 
