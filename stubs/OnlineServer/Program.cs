@@ -22,7 +22,7 @@ namespace OBMETRO.Stubs.OnlineServer
 	{
 		public List<CardReader> Readers = new List<CardReader>();
 		public int Heartbeats;
-		public string ServiceDescription;
+		public HashSet<string> ServiceDescriptions = new HashSet<string>();
 		public Guid SkinID;
 		public List<string> Errors = new List<string>();
 		public List<string> PrintJobs = new List<string>();
@@ -31,6 +31,7 @@ namespace OBMETRO.Stubs.OnlineServer
 
 	static class Program
 	{
+		static readonly object NoRoute = new object();
 		static JObject _data;
 		static readonly Dictionary<Guid, Station> _stations = new Dictionary<Guid, Station>();
 		static readonly HashSet<string> _knownCards = new HashSet<string>();
@@ -67,7 +68,7 @@ namespace OBMETRO.Stubs.OnlineServer
 					continue;
 				}
 				Console.WriteLine("server: {0} {1}", route, route == "/General/AuthUserPass" ? "[hidden]" : body);
-				if (answer == null)
+				if (answer == NoRoute)
 				{
 					context.Response.StatusCode = 404;
 					context.Response.Close();
@@ -113,7 +114,7 @@ namespace OBMETRO.Stubs.OnlineServer
 					Station station = StationOf(heartbeat.StationID);
 					station.Heartbeats++;
 					station.Readers = heartbeat.CardReaders ?? new List<CardReader>();
-					station.ServiceDescription = heartbeat.ServiceDescription;
+					station.ServiceDescriptions.Add(heartbeat.ServiceDescription);
 					return new HeartbeatInfo { ServiceIsUp = true, NodeURLs = new string[0] };
 				case "/General/GetSkin":
 					return SkinFor(Read<SkinParameters>(body).SkinID);
@@ -148,7 +149,7 @@ namespace OBMETRO.Stubs.OnlineServer
 				case "/Stub/State":
 					return new { Stations = _stations, KnownCards = _knownCards };
 			}
-			return null;
+			return NoRoute;
 		}
 
 		static ComponentVersionInfo[] CheckVersions(ComponentVersionInfo[] installed)

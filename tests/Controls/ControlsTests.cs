@@ -7,6 +7,7 @@ using OBMETRO.Controls;
 using Xunit;
 
 namespace OBMETRO.Tests.Controls {
+    [Collection("WinForms")]   // Mono's Windows Forms runs one message loop at a time
     public class ControlsTests {
         internal static Bitmap Paint(Control control) {
             Bitmap bmp = new Bitmap(control.Width, control.Height);
@@ -32,11 +33,13 @@ namespace OBMETRO.Tests.Controls {
             int still = Count(Paint(label), c => c.B > c.R + 5);
             label.Animated = true;
             label.Blur = 6;
-            for (int i = 0; i < 8; i++) {   // the throb timer widens the glow
+            bool glowing = false;
+            for (int i = 0; i < 50 && !glowing; i++) {   // the throb timer widens the glow
                 System.Threading.Thread.Sleep(100);
                 Application.DoEvents();
+                glowing = Count(Paint(label), c => c.B > c.R + 5) > still + 20;
             }
-            Assert.True(Count(Paint(label), c => c.B > c.R + 5) > still + 20);
+            Assert.True(glowing);
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using OBMETRO.Controls.Grid;
 using Xunit;
 
 namespace OBMETRO.Tests.Controls {
+    [Collection("WinForms")]   // Mono's Windows Forms runs one message loop at a time
     public class GridTests {
         /// <summary>Raises the mouse events a user's drag would raise.</summary>
         class DraggedGrid : OBMETROGrid {

@@ -10,6 +10,7 @@ using Xunit;
 using GraphicsHelpers = OBMETRO.SmartCard.Client.Graphics.Helpers;
 
 namespace OBMETRO.Tests.SDK {
+    [Collection("WinForms")]   // Mono's Windows Forms runs one message loop at a time
     public class GraphicsTests {
         static Bitmap Filled(int width, int height, Color colour) {
             Bitmap bmp = new Bitmap(width, height);

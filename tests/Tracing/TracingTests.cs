@@ -16,21 +16,31 @@ namespace OBMETRO.Tests.Tracing {
     /// </summary>
     public class TracingTests {
         internal static string RunInDomain(string traceConfig, CrossAppDomainDelegate body) {
-            string folder = Path.Combine(Path.GetTempPath(), "obmetro-trace-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            string config = Path.Combine(folder, "domain.config");
-            File.WriteAllText(config, "<?xml version=\"1.0\"?><configuration><configSections>" +
-                "<section name=\"TraceConfig\" type=\"OBMETRO.Tracing.Config, OBMETRO.Tracing\"/></configSections>" +
-                traceConfig.Replace("$DIR", folder) + "</configuration>");
-            AppDomain domain = AppDomain.CreateDomain("trace", null, new AppDomainSetup {
-                ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            string folder;
+            AppDomain domain = NewDomain("TraceConfig", "OBMETRO.Tracing.Config, OBMETRO.Tracing", traceConfig, out folder);
             try {
-                domain.SetData("dir", folder);
                 domain.DoCallBack(body);
             } finally {
                 AppDomain.Unload(domain);
             }
             return folder;
+        }
+
+        /// <summary>
+        /// A new AppDomain whose .config declares one section and holds sectionXml, with $DIR
+        /// standing for a new folder of its own (its data "dir").
+        /// </summary>
+        internal static AppDomain NewDomain(string section, string sectionType, string sectionXml, out string folder) {
+            folder = Path.Combine(Path.GetTempPath(), "obmetro-domain-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string config = Path.Combine(folder, "domain.config");
+            File.WriteAllText(config, "<?xml version=\"1.0\"?><configuration><configSections>" +
+                "<section name=\"" + section + "\" type=\"" + sectionType + "\"/></configSections>" +
+                sectionXml.Replace("$DIR", folder) + "</configuration>");
+            AppDomain domain = AppDomain.CreateDomain("test", null, new AppDomainSetup {
+                ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            domain.SetData("dir", folder);
+            return domain;
         }
 
         static string Today(string name) {
