@@ -87,6 +87,18 @@ namespace OBMETRO.Tests.SDK {
         }
 
         [Fact]
+        public void TheSdkProgressBarFillsItsShareOfTheRange() {
+            var bar = new OBMETRO.SmartCard.Client.Controls.OBMETROProgressBar { Size = new Size(11, 100), BackColor = Color.White, BarColor = Color.Green, FlatColors = true, Orientation = Orientation.Vertical, Maximum = 150, Minimum = 50, Value = 200 };
+            Assert.Equal(150, bar.Value);
+            bar.Value = 100;   // half the range: filled from the bottom up to the middle
+            Bitmap drawn = new Bitmap(11, 100);
+            bar.DrawToBitmap(drawn, new Rectangle(0, 0, 11, 100));
+            Assert.True(Same(Color.Green, drawn.GetPixel(5, 75)));
+            Assert.True(Same(Color.White, drawn.GetPixel(5, 25)));
+            Assert.Throws<Exception>(() => bar.Minimum = 151);
+        }
+
+        [Fact]
         public void LogonFormReturnsWhatWasTyped() {
             using (LogonForm form = new LogonForm()) {
                 form.Shown += (s, e) => {

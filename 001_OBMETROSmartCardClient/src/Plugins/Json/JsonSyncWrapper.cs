@@ -125,8 +125,8 @@ namespace OBMETRO.SmartCard.Client.Plugins.Json
                 // throws.
                 _proxyChecked = true;
 
-                // is someone overriding
-                if (_proxy != null)
+                // no proxy to find credentials for
+                if (_proxy == null)
                 {
                     _proxyServer = string.Empty;
                     _proxyCredentials = null;
@@ -508,8 +508,9 @@ namespace OBMETRO.SmartCard.Client.Plugins.Json
 
         /// <summary>
         /// Same exchange as GetResponse but through the given proxy, and it leaves _plugin's status
-        /// alone. Discovery relies on this. The post data is traced unmasked, so it must only carry
-        /// ping data.
+        /// alone. Discovery relies on this, and on a WebException being traced and thrown on, so
+        /// that it can tell a proxy refusal from a successful ping. The post data is traced
+        /// unmasked, so it must only carry ping data.
         /// </summary>
         private string GetProxiedResponse(string urlRoot, string partUrl, string postData, IWebProxy proxy)
         {
@@ -564,6 +565,8 @@ namespace OBMETRO.SmartCard.Client.Plugins.Json
 
                     _isConnected = false;
                     result = null;
+                    if (wx is WebException)
+                        throw;
                 }
 
                 Tracing.Tracing.TraceSpecial("JSON", "Input: \r\n{0}", postData);

@@ -1,0 +1,118 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using OBMETRO.SmartCard.Client.Plugins;
+using OBMETRO.SmartCard.Client.Plugins.Json;
+using Xunit;
+
+namespace OBMETRO.Tests.SDK {
+    /// <summary>
+    /// A proxy on 127.0.0.1 that asks for Basic credentials (407) and, once given the right ones,
+    /// passes the request on to the server stand-in, for which it resolves the name obmetro.test
+    /// (Mono never sends loopback addresses through a proxy).
+    /// </summary>
+    sealed class AuthenticatingProxy : IDisposable {
+        readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+        readonly string _expected;
+        public int Passed;
+
+        public AuthenticatingProxy(string user, string password) {
+            _expected = "Proxy-Authorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes(user + ":" + password));
+            _listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        public string Address { get { return "http://127.0.0.1:" + ((IPEndPoint)_listener.LocalEndpoint).Port + "/"; } }
+
+        void Serve() {
+            try {
+                while (true)
+                    using (TcpClient client = _listener.AcceptTcpClient())
+                    using (NetworkStream stream = client.GetStream()) {
+                        StreamReader reader = new StreamReader(stream, Encoding.ASCII);
+                        string[] head = Enumerable.Repeat(0, 100).Select(_ => reader.ReadLine()).TakeWhile(l => !string.IsNullOrEmpty(l)).ToArray();
+                        int length = head.Where(l => l.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase)).Select(l => int.Parse(l.Substring(15).Trim())).FirstOrDefault();
+                        char[] body = new char[length];
+                        for (int at = 0; at < length; ) at += reader.Read(body, at, length - at);
+                        string answer = "HTTP/1.1 407 Proxy Authentication Required\r\nProxy-Authenticate: Basic realm=\"test\"\r\nContent-Length: 0\r\nConnection: close\r\n\r\n";
+                        if (head.Contains(_expected)) {
+                            Passed++;
+                            using (WebClient web = new WebClient { Proxy = null }) {
+                                web.Headers[HttpRequestHeader.ContentType] = "application/json";
+                                string reply = web.UploadString(head[0].Split(' ')[1].Replace("obmetro.test", "127.0.0.1"), new string(body));
+                                answer = "HTTP/1.1 200 OK\r\nContent-Type: application/json\r\nContent-Length: " + Encoding.UTF8.GetByteCount(reply) + "\r\nConnection: close\r\n\r\n" + reply;
+                            }
+                        }
+                        byte[] bytes = Encoding.UTF8.GetBytes(answer);
+                        stream.Write(bytes, 0, bytes.Length);
+                    }
+            } catch (SocketException) { } catch (ObjectDisposedException) { }
+        }
+
+        public void Dispose() { _listener.Stop(); }
+    }
+
+    [Collection("WinForms")]
+    public class ProxyTests {
+        const string Url = "http://obmetro.test:18080/serviceApi/";
+        const string StoredKey = @"Software\Northwind Labs\SmartcardClient\Proxy";
+
+        static JsonSyncWrapper Through(AuthenticatingProxy proxy) {
+            return new JsonSyncWrapper { Url = Url, ProxyAddress = proxy.Address };
+        }
+
+        [Fact]
+        public void TheProxyRequestEventSuppliesTheCredentials() {
+            using (AuthenticatingProxy proxy = new AuthenticatingProxy("station", "pr0xy")) {
+                JsonSyncWrapper sync = Through(proxy);
+                int asked = 0;
+                sync.ProxyRequest += (s, e) => { asked++; e.UserName = "station"; e.Password = "pr0xy"; };
+                sync.DetermineProxy();
+                Assert.Equal(1, asked);
+                Assert.Equal(77, sync.Ping(77));
+                Assert.Equal(2, proxy.Passed);
+
+                JsonSyncWrapper direct = new JsonSyncWrapper { Url = "http://127.0.0.1:18080/serviceApi/" };
+                direct.DetermineProxy();   // no proxy, nothing to ask
+                Assert.Equal(78, direct.Ping(78));
+            }
+        }
+
+        [Fact]
+        public void CredentialsTypedIntoTheProxyFormAreStoredAndUsedNextTime() {
+            Registry.CurrentUser.DeleteSubKeyTree(StoredKey, false);
+            using (AuthenticatingProxy proxy = new AuthenticatingProxy("station", "pr0xy")) {
+                int forms = 0;
+                System.Windows.Forms.Timer typist = new System.Windows.Forms.Timer { Interval = 100 };
+                typist.Tick += (s, e) => {
+                    ProxyForm form = Application.OpenForms.OfType<ProxyForm>().FirstOrDefault();
+                    if (form == null || !form.Visible) return;
+                    forms++;
+                    form.tbUserName.Text = "station";
+                    form.tbPassword.Text = "pr0xy";
+                    form.cbPersist.Checked = true;
+                    form.DialogResult = DialogResult.OK;
+                };
+                typist.Start();
+                JsonSyncWrapper sync = Through(proxy);
+                sync.DetermineProxy();
+                Assert.Equal(1, forms);
+                Assert.Equal(5, sync.Ping(5));
+                Assert.NotNull(Registry.CurrentUser.OpenSubKey(StoredKey).GetValue("ProxySettings"));
+
+                JsonSyncWrapper later = Through(proxy);
+                later.DetermineProxy();   // the stored credentials answer; no form this time
+                typist.Stop();
+                Assert.Equal(1, forms);
+                Assert.Equal(6, later.Ping(6));
+            }
+            Registry.CurrentUser.DeleteSubKeyTree(StoredKey, false);
+        }
+    }
+}
