@@ -794,14 +794,6 @@ namespace OBMETRO.SmartCard.Client.Plugins
         #endregion
     }
     /// <summary>
-    /// Payload in order to notify the consuming firmware of a status change.
-    /// </summary>
-    public partial class OnlineStatusEventArgs : EventArgs
-    {
-        #region Properties
-        #endregion
-    }
-    /// <summary>
     /// The Entity for the Online plugin or Service to pass a Command List over to the 
     /// consuming firmware.
     /// </summary>
@@ -855,14 +847,6 @@ namespace OBMETRO.SmartCard.Client.Plugins
         /// Version reported by the plugin.
         /// </summary>
         public Version CurrentVersion { get; set; }
-        #endregion
-    }
-    /// <summary>
-    /// Signal that the Data Plugin has data to print. 
-    /// </summary>
-    public partial class DataPluginPayloadEventArgs : EventArgs
-    {
-        #region Properties
         #endregion
     }
     #endregion

@@ -36,8 +36,7 @@ namespace OBMETRO.Tests.Controls {
             Assert.Null(grid.GetCell(2, 2));
             Assert.Throws<OBMETROException>(() => grid.RowCount = 0);
 
-            Bitmap bmp = new Bitmap(grid.Width, grid.Height);
-            grid.DrawToBitmap(bmp, new Rectangle(0, 0, grid.Width, grid.Height));
+            Bitmap bmp = ControlsTests.Paint(grid);
             Assert.Equal(200, grid.Width);
             Assert.Equal(Color.Gray.ToArgb(), bmp.GetPixel(25, 30).ToArgb());   // header column
             Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(120, 50).ToArgb()); // plain cell
