@@ -54,13 +54,12 @@ namespace OBMETRO.Controls
 
 		} 
 
-		public OBMETROGrid(System.ComponentModel.IContainer container)
+		public OBMETROGrid(System.ComponentModel.IContainer container) : this()
 		{			
 			//
 			// Required for Windows.Forms Class Composition Designer support
 			//
 			container.Add(this);
-			InitializeComponent();
 		}
 
 		#region " Public "
@@ -484,7 +483,7 @@ namespace OBMETRO.Controls
 			// skipped after a RemoveAt.
 			int i = 0;
 			while (i < this._cells.Count)
-				if (this._cells[i].Column > maxCol)
+				if (this._cells[i].Column >= maxCol)
 					this._cells.RemoveAt(i);
 				else
 					i++;
@@ -579,7 +578,7 @@ namespace OBMETRO.Controls
 			//see CleanCellsCol
 			int i = 0;
 			while (i < this._cells.Count)
-				if (this._cells[i].Row > maxRow)
+				if (this._cells[i].Row >= maxRow)
 					this._cells.RemoveAt(i);
 				else
 					i++;
@@ -723,12 +722,12 @@ namespace OBMETRO.Controls
 			// Text inset defaults to the control's Margin unless the cell supplies its own.
 			padding = this.Margin;
 
-			if (colNumber <= this._colHeader)
+			if (rowNumber <= this._rowHeader)
 				drawString = col.HeaderText;
 
 			// At a corner that is in both a header row and a header column, the row header text
 			// wins over the column header text. Non-null cell Data, set below, wins over both.
-			if (rowNumber <= this._rowHeader)
+			if (colNumber <= this._colHeader)
 				drawString = row.HeaderText;
 
 			/* work out what to draw */
@@ -867,9 +866,9 @@ namespace OBMETRO.Controls
 			}
 			else
 			{
-				// Resets to the control's own Cursor so the pointer does not keep the resize shape
+				// Resets to the default cursor so the pointer does not keep the resize shape
 				// from a previous header.
-				this.Cursor = base.Cursor;
+				this.Cursor = Cursors.Default;
 			}
 		}
 

@@ -137,15 +137,15 @@ namespace OBMETRO.Controls {
 
 			// Returns early when the range is zero, which also keeps the division below from
 			// dividing by zero.
-			if(_maximum == _minimum || _value == 0) {
+			if(_maximum == _minimum || _value == _minimum) {
 				DrawBorder(e.Graphics);
 				DrawText(e.Graphics);
 				return;
 			}
 
 			// Fill length in pixels along the bar. With Width 150, Value 50 and a range of 0 to
-			// 100, this gives 150*50/100 = 75. Value is not offset by Minimum here.
-			int pf = (int)((_orientation == Orientation.Horizontal) ? Width : Height) * _value / (_maximum - _minimum);
+			// 100, this gives 150*50/100 = 75.
+			int pf = (int)((_orientation == Orientation.Horizontal) ? Width : Height) * (_value - _minimum) / (_maximum - _minimum);
 			if(_drawAsBlocks) {
 				int w = (int)((_orientation == Orientation.Horizontal) ? Width : Height);
 				int h = ((_orientation == Orientation.Horizontal) ? Height : Width) - 1;
@@ -244,9 +244,8 @@ namespace OBMETRO.Controls {
 			string str = string.Empty;
 			switch(_displayType) {
 				case ProgressDisplay.Percent:
-					// The percent uses Value without subtracting Minimum. With a range of 0 to 200
-					// and Value 50, this shows 25%.
-					str = string.Format("{0}%", (100 * Value / (Maximum - Minimum)));
+					// With a range of 0 to 200 and Value 50, this shows 25%.
+					str = string.Format("{0}%", (100 * (Value - Minimum) / (Maximum - Minimum)));
 					break;
 				case ProgressDisplay.Value:
 					str = string.Format("{0}/{1}", Value, Maximum);

@@ -617,8 +617,8 @@ namespace OBMETRO.Controls
         {
             // Closing the window with the title bar close box gives Cancel, so the result becomes
             // the default button's result instead. The same happens when the Cancel button itself
-            // is pressed while another button is the default.
-            if (_form.DialogResult == DialogResult.Cancel) _form.DialogResult = _button.DialogResult;
+            // is pressed while another button is the default. With no single default it stays.
+            if (_form.DialogResult == DialogResult.Cancel && _button != null) _form.DialogResult = _button.DialogResult;
         }
 
         private static Button NewButton(Buttons btn, Buttons def, bool glassButton)
@@ -732,9 +732,9 @@ namespace OBMETRO.Controls
             else
             {
                 // Each tick shows the remaining seconds on the default button, e.g. "&Okay (29)"
-                // after the first tick of a 30 second timeout. This needs _button to be set, which
-                // happens only when a button matching the default was created.
-                _button.Text = _defText + " (" + _sec.ToString() + ")";
+                // after the first tick of a 30 second timeout. With no single default button the
+                // count runs unseen.
+                if (_button != null) _button.Text = _defText + " (" + _sec.ToString() + ")";
             }
         }
 

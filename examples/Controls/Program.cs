@@ -21,7 +21,7 @@ namespace OBMETRO.Examples.Controls {
             OBMETROScrollGrid grid = new OBMETROScrollGrid { Name = "example", Location = new Point(10, 10), Size = new Size(300, 130), ColumnCount = 4, RowCount = 5 };
             grid.RestoreColumnsFromRegistry(@"Software\OBMETRO\Examples");
             grid.ColumnWidthChanged += (s, e) => grid.StoreColumnToRegistry(@"Software\OBMETRO\Examples", e);
-            for (int col = 1; col < 4; col++) grid.SetCell(col, 0, "Col " + col);
+            for (int col = 1; col < 4; col++) grid.Columns.GetColumn(col).HeaderText = "Col " + col;
             for (int row = 1; row < 5; row++) {
                 grid.SetCell(0, row, "Row " + row);
                 for (int col = 1; col < 4; col++) grid.SetCell(col, row, (row * col).ToString(), row == col ? Color.Red : Color.Black);
@@ -61,7 +61,7 @@ namespace OBMETRO.Examples.Controls {
             form.Controls.Add(new PictureBox { Image = card, Location = new Point(330, 240), Size = card.Size });
             Bitmap plain = new Bitmap(32, 32);
             using (Graphics g = Graphics.FromImage(plain)) g.Clear(Color.LightGray);
-            Icon status = CardGraphics.DrawStatiiOnIcon(Icon.FromHandle(plain.GetHicon()), ServiceStatus.Running, OnlineStatus.Connected);
+            Icon status = CardGraphics.DrawStatiiOnIcon(Icon.FromHandle(plain.GetHicon()), ServiceStatus.Running, OnlineStatus.Online);
             form.Controls.Add(new PictureBox { Image = status.ToBitmap(), Location = new Point(10, 290), Size = new Size(32, 32) });
             form.Icon = status;
 

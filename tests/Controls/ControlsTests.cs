@@ -59,6 +59,14 @@ namespace OBMETRO.Tests.Controls {
             bar.TextDisplay = OBMETROProgressBar.ProgressDisplay.Percent;
             bar.ForeColor = Color.Red;
             Assert.True(Has(Paint(bar), c => c.R > 200 && c.G < 80));   // "36%" drawn in red
+
+            OBMETROProgressBar from50 = new OBMETROProgressBar { Size = bar.Size, BackColor = Color.White, BarColor = Color.Green, FlatColors = true, ForeColor = Color.Red, TextDisplay = bar.TextDisplay, Maximum = 150, Minimum = 50 };
+            foreach (int value in new[] { 0, 50 }) {   // 50..150 draws as 0..100 does
+                bar.Value = value;
+                from50.Value = value + 50;
+                Bitmap expected = Paint(bar), got = Paint(from50);
+                Assert.True(Enumerable.Range(0, got.Width * got.Height).All(i => got.GetPixel(i % got.Width, i / got.Width) == expected.GetPixel(i % got.Width, i / got.Width)));
+            }
         }
 
         class TypedTextBox : OBMETROTextBox {
@@ -76,11 +84,12 @@ namespace OBMETRO.Tests.Controls {
         static string TimeoutTitle;
         static Type[] TimeoutButtons;
 
-        static DialogResult ShowWatched(Func<DialogResult> show) {
-            Timer watch = new Timer { Interval = 100 };
+        static DialogResult ShowWatched(Func<DialogResult> show, string click = null) {
+            Timer watch = new Timer { Interval = 1500 };   // after the box's first tick
             watch.Tick += (s, e) => {
                 Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => !(f is OBMETROMainForm));
                 if (dialog == null) return;
+                if (click != null) dialog.Controls.OfType<Panel>().SelectMany(p => p.Controls.OfType<Button>()).First(b => b.Text == click).PerformClick();
                 TimeoutTitle = dialog.Text;
                 TimeoutButtons = dialog.Controls.OfType<Panel>().SelectMany(p => p.Controls.Cast<Control>()).Select(c => c.GetType()).ToArray();
                 watch.Stop();
@@ -100,6 +109,9 @@ namespace OBMETRO.Tests.Controls {
                 Assert.Equal(DialogResult.No, ShowWatched(() => OBMETROTimeoutForm.Show("Print it?", "Printer", OBMETROTimeoutForm.Buttons.YesNo, OBMETROTimeoutForm.Buttons.No, 2, true)));
                 Assert.Equal("Printer", TimeoutTitle);
                 Assert.Equal(new[] { typeof(OBMETROGlassButton), typeof(OBMETROGlassButton) }, TimeoutButtons);
+                // No single default button: the count runs unseen, a click gives its own result and a timeout OK
+                Assert.Equal(DialogResult.Yes, ShowWatched(() => OBMETROTimeoutForm.Show("Print it?", "Printer", OBMETROTimeoutForm.Buttons.Okay | OBMETROTimeoutForm.Buttons.Yes | OBMETROTimeoutForm.Buttons.No), "&Yes"));
+                Assert.Equal(DialogResult.OK, OBMETROTimeoutForm.Show("Print it?", "Printer", OBMETROTimeoutForm.Buttons.YesNo, OBMETROTimeoutForm.Buttons.Okay, 2));
             } finally {
                 main.Close();
             }

@@ -21,7 +21,7 @@ namespace OBMETRO.Tests.Controls {
 
         [Fact]
         public void CellsAndHeadersArePaintedAndDraggingEdgesResizes() {
-            DraggedGrid grid = new DraggedGrid { ColumnCount = 3, RowCount = 3, CellColor = Color.White, HeaderColor = Color.Gray };
+            DraggedGrid grid = new DraggedGrid { ColumnCount = 3, RowCount = 3, CellColor = Color.White, HeaderColor = Color.Gray, HeaderTextColor = Color.Blue };
             OBMETROGridDimensionChange dimensions = null;
             OBMETROGridColumnWidthChange width = null;
             OBMETROGridRowHeightChange height = null;
@@ -34,9 +34,24 @@ namespace OBMETRO.Tests.Controls {
             grid.SetCell(1, 1, "A1", Color.Red);
             Assert.Equal("A1", grid.GetCell(1, 1).Data);
             Assert.Null(grid.GetCell(2, 2));
+            grid.SetCell(3, 1, "lost", Color.Red);
+            grid.SetCell(1, 2, "lost", Color.Red);
+            grid.ColumnCount = 3;
+            grid.RowCount = 2;
+            grid.ColumnCount = 4;
+            grid.RowCount = 3;
+            Assert.Null(grid.GetCell(3, 1));   // cells in lost columns and rows go with them
+            Assert.Null(grid.GetCell(1, 2));
+            Assert.Equal("A1", grid.GetCell(1, 1).Data);
             Assert.Throws<OBMETROException>(() => grid.RowCount = 0);
 
+            grid.Columns.GetColumn(2).HeaderText = "Name";
+            grid.Rows.GetRow(2).HeaderText = "Two";
             Bitmap bmp = ControlsTests.Paint(grid);
+            Func<Rectangle, bool> hasText = cell => ControlsTests.Has(bmp.Clone(cell, bmp.PixelFormat), c => c.B > 200 && c.R < 80);
+            Assert.True(hasText(new Rectangle(100, 0, 50, 20)));   // above column 2
+            Assert.True(hasText(new Rectangle(0, 40, 50, 20)));    // beside row 2
+            Assert.False(hasText(new Rectangle(50, 0, 50, 20)));
             Assert.Equal(200, grid.Width);
             Assert.Equal(Color.Gray.ToArgb(), bmp.GetPixel(25, 30).ToArgb());   // header column
             Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(120, 50).ToArgb()); // plain cell
@@ -50,14 +65,14 @@ namespace OBMETRO.Tests.Controls {
             Assert.Equal(30, grid.Rows.GetRow(2).Height);
             width = null;
             grid.Drag(140, 5, 95, 5);     // column 2 would reach 5, under the minimum: ignored
-            grid.Drag(140, 45, 100, 45);  // a plain cell is no edge: nothing resizes
+            grid.Drag(140, 45, 180, 45);  // a plain cell is no edge: nothing resizes
             Assert.Null(width);
             Assert.Equal(50, grid.Columns.GetColumn(2).Width);
         }
 
         [Fact]
         public void ScrollGridForwardsEventsAndStoresWidthsInTheRegistry() {
-            string key = @"Software\OBMETROTests\" + Guid.NewGuid().ToString("N");
+            string key = @"Software\OBMETROTests" + Guid.NewGuid().ToString("N");
             OBMETROScrollGrid scroll = new OBMETROScrollGrid { Name = "cards" };
             OBMETROGridDimensionChange dimensions = null;
             scroll.DimensionChanged += (s, e) => dimensions = e;
@@ -67,7 +82,7 @@ namespace OBMETRO.Tests.Controls {
             scroll.StoreColumnToRegistry(key, new OBMETROGridColumnWidthChange(1, 50, 65), "-wide");
             Assert.Equal(75, Registry.CurrentUser.OpenSubKey(key + @"\Grids\cards").GetValue("Column2"));
 
-            OBMETROScrollGrid restored = new OBMETROScrollGrid { Name = "cards", ColumnCount = 3 };
+            OBMETROScrollGrid restored = new OBMETROScrollGrid { Name = "cards" };   // the designer's 5 columns
             restored.RestoreColumnsFromRegistry(key);
             Assert.Equal(75, restored.Columns.GetColumn(2).Width);
             Assert.Equal(50, restored.Columns.GetColumn(1).Width);
