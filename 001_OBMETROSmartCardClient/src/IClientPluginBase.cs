@@ -47,15 +47,7 @@ namespace OBMETRO.SmartCard.Client.Plugins
         /// <summary>
         /// Declared last, ProxyWait takes the highest value of this enum.
         /// </summary>
-        ProxyWait,
-        /// <summary>
-        /// Other names for the states above.
-        /// </summary>
-        Connected = Online,
-        Ready = Online,
-        Disconnected = Offline,
-        FindingConnection = ProxyWait,
-        Connecting = Retrying
+        ProxyWait
     }
     /// <summary>
     /// What type of display a Data Plugin can produce.

@@ -188,7 +188,7 @@ namespace OBMETRO.SmartCard.Client.Online
 
         /// <summary>
         /// Link check made before every service call. It returns false when the proxy is locked or
-        /// the ping fails, and sets the plugin status to Ready or Offline as a side effect.
+        /// the ping fails, and sets the plugin status to Online or Offline as a side effect.
         /// </summary>
         public bool Ping()
         {
@@ -210,7 +210,7 @@ namespace OBMETRO.SmartCard.Client.Online
                     {
                         int x = base.Ping(_rand.Next());
                         if (_plugin != null && _plugin.Enabled)
-                            _plugin.Status = OnlineStatus.Ready;
+                            _plugin.Status = OnlineStatus.Online;
                     }
                     // Returns true even when the plugin is disabled and no request was sent, so
                     // callers go on to make the service call.
@@ -336,7 +336,7 @@ namespace OBMETRO.SmartCard.Client.Online
                             cardATR,
                             stationID,
                             readerID);
-                        _plugin.Status = OnlineStatus.Ready;
+                        _plugin.Status = OnlineStatus.Online;
                         // A null reply becomes an empty array, so callers and TraceCommands can
                         // always iterate the result.
                         if (retCommand == null) retCommand = new SmartcardCommand[0];
@@ -388,7 +388,7 @@ namespace OBMETRO.SmartCard.Client.Online
                             commandList,
                             stationID,
                             readerID);
-                        _plugin.Status = OnlineStatus.Ready;
+                        _plugin.Status = OnlineStatus.Online;
                         Pass = -1;
                     }
                     catch (WebException wex)
@@ -424,7 +424,7 @@ namespace OBMETRO.SmartCard.Client.Online
                     try
                     {
                         ComponentVersionInfo[] retval = base.CheckComponentVersions(installedComponents);
-                        _plugin.Status = OnlineStatus.Ready;
+                        _plugin.Status = OnlineStatus.Online;
                         Pass = -1;
                         // On success the service's list is returned. On any failure the caller
                         // gets its own installed list back, so it sees no pending updates.
@@ -464,7 +464,7 @@ namespace OBMETRO.SmartCard.Client.Online
                         // The fetched skin is discarded and null is always returned, whether the
                         // call succeeds or fails.
                         Skin retval = base.GetSkin(skinID);
-                        _plugin.Status = OnlineStatus.Ready;
+                        _plugin.Status = OnlineStatus.Online;
                         Pass = -1;
                     }
                     catch (WebException wex)
@@ -508,7 +508,7 @@ namespace OBMETRO.SmartCard.Client.Online
                             serviceDescription,
                             stationID,
                             userData);
-                        _plugin.Status = OnlineStatus.Ready;
+                        _plugin.Status = OnlineStatus.Online;
                         Pass = -1;
                     }
                     catch (WebException wex)
@@ -573,7 +573,7 @@ namespace OBMETRO.SmartCard.Client.Online
             sb.Append("[" + (command.Done ? "Done" : "NotDone") + "] ");
             // APDU details are only appended when both Class and Instruction are non-zero, so a
             // command with a zero class byte is traced without them.
-            if (command.GetCommandType() == CommandType.APDU && command.APDU != null && command.APDU.Class != 0 && command.APDU.Instruction != 0)
+            if (command.GetCommandType() == CommandType.Card_Access && command.APDU != null && command.APDU.Class != 0 && command.APDU.Instruction != 0)
             {
                 // The placeholders are out of order on purpose to match the arguments: {9} is the
                 // positive return values and sits after TX.

@@ -208,7 +208,7 @@ namespace OBMETRO.SmartCard.Client.Online
             _sync = null;
 
             // back to wait mode
-            base.Status = OnlineStatus.FindingConnection;
+            base.Status = OnlineStatus.ProxyWait;
 
             // reset time
             _lastProxyCheck = DateTime.Now;
@@ -341,14 +341,14 @@ namespace OBMETRO.SmartCard.Client.Online
                             _reconnecting = false;
 
                             // change state to connected
-                            base.Status = OnlineStatus.Connected;
+                            base.Status = OnlineStatus.Online;
 
                             message = string.Format("Fastest proxy is {0}", best.Description);
                             Tracing.Tracing.Trace(TraceLevel.Verbose, message);
                         }
                         else
                         {
-                            // With no connected route, _sync stays null. The Disconnected status
+                            // With no connected route, _sync stays null. The Offline status
                             // then starts the reconnect thread from DoStatusChanged.
                             _sync = null;
 
@@ -356,7 +356,7 @@ namespace OBMETRO.SmartCard.Client.Online
                             _connected = false;
 
                             // change state to disconnected
-                            base.Status = OnlineStatus.Disconnected;
+                            base.Status = OnlineStatus.Offline;
 
                             message = "Unable to connect to any service";
                             OBMETRO.Tracing.Tracing.Trace(OBMETRO.Tracing.TraceLevel.Error, message);
@@ -473,7 +473,7 @@ namespace OBMETRO.SmartCard.Client.Online
             try
             {
                 // default to connecting
-                base.Status = OnlineStatus.Connecting;
+                base.Status = OnlineStatus.Retrying;
 
                 // need to handle status chages
                 base.StatusChanged += this.DoStatusChanged;
@@ -488,7 +488,7 @@ namespace OBMETRO.SmartCard.Client.Online
                 this.UpdateSettings();
 
                 // The reconnect thread is only created here. It is started on the first
-                // Disconnected status in DoStatusChanged.
+                // Offline status in DoStatusChanged.
                 _reconnectThread = new Thread(new ThreadStart(ReconnectRunner));
 
                 _reconnectThread.IsBackground = true;
@@ -531,7 +531,7 @@ namespace OBMETRO.SmartCard.Client.Online
             try
             {
                 // We are connected
-                if (e.Status == OnlineStatus.Connected)
+                if (e.Status == OnlineStatus.Online)
                 {
                     // get server time
                     GetServerDateTime();
@@ -547,7 +547,7 @@ namespace OBMETRO.SmartCard.Client.Online
                 }
 
                 // we have just lost our connection
-                if (e.Status == OnlineStatus.Disconnected)
+                if (e.Status == OnlineStatus.Offline)
                 {
                     // With the list empty, CanProcess returns false for every card while
                     // disconnected.
@@ -884,7 +884,7 @@ namespace OBMETRO.SmartCard.Client.Online
             }
 
             // thread ending, so we ain't connected anymore
-            base.Status = OnlineStatus.Connecting;
+            base.Status = OnlineStatus.Retrying;
         }
 
         /// <summary>
@@ -920,6 +920,20 @@ namespace OBMETRO.SmartCard.Client.Online
         /// If we have a generic requets to acess the internet
         /// </summary>
         public override event EventHandler<OnlineProxyEventArgs> ProxyRequest;
+
+        /// <summary>
+        /// A route's wrapper asks this plug-in's ProxyRequest handlers for proxy credentials. They
+        /// are read when the wrapper asks, so a handler added after the constructor still counts.
+        /// </summary>
+        internal void HandOnProxyRequest(JsonSyncWrapper sync)
+        {
+            sync.ProxyRequest += (sender, e) =>
+            {
+                EventHandler<OnlineProxyEventArgs> handler = ProxyRequest;
+                if (handler != null)
+                    handler(this, e);
+            };
+        }
 
         /// <summary>
         /// Marks an skin change in data columns

@@ -109,6 +109,7 @@ namespace OBMETRO.SmartCard.Client.Online
             _sync = new JsonSyncWrapper();
             _sync.Url = URL;
             _sync.Plugin = Plugin;
+            (Plugin as OnlinePlugin)?.HandOnProxyRequest(_sync);
 
             if (UseSystemProxy)
             {

@@ -31,8 +31,6 @@ namespace OBMETRO.Tracing {
         Method = 3,
         [Description("Debugging output, between verbose and informational.")]
         Debug = 5,
-        [Description("Turns on informational level output.")]
-        Information = Info,
         [Description("Passed checks, between informational and error.")]
         Pass = 7
     }

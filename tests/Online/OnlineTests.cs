@@ -63,7 +63,7 @@ namespace OBMETRO.Tests.Online {
 
         [Fact]
         public void ConnectingReadsTheServersTimeAtrsAndSkin() {
-            Assert.Equal(OnlineStatus.Connected, _connected.StatusOnceConnected);
+            Assert.Equal("Online", _connected.StatusOnceConnected.ToString());
             Assert.Equal("http://127.0.0.1:18080/serviceApi/", _plugin.ConnectedUrl);
             Assert.InRange(_plugin.ServerDateTime, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
             Assert.Equal(new[] { ReaderTests.Registered(ReaderTests.T1Clean, ReaderTests.ReadSerial), ReaderTests.Registered(ReaderTests.T0Clean, ReaderTests.ReadSerial) }, _plugin.RegisteredATRs);
@@ -75,8 +75,8 @@ namespace OBMETRO.Tests.Online {
             _plugin.StatusChanged += (s, e) => changes.Add(e);
             _plugin.Status = OnlineStatus.Started;
             _plugin.Status = OnlineStatus.Started;
-            _plugin.Status = OnlineStatus.Connected;
-            Assert.Equal(new[] { OnlineStatus.Started, OnlineStatus.Connected }, changes.Select(e => e.Status).ToArray());
+            _plugin.Status = OnlineStatus.Online;
+            Assert.Equal(new[] { OnlineStatus.Started, OnlineStatus.Online }, changes.Select(e => e.Status).ToArray());
             Assert.Same(_plugin, changes[0].Plugin);
             _plugin.Unlock();
             Assert.True(_plugin.Locked);   // the online plug-in always asks for a log-on
@@ -184,7 +184,7 @@ namespace OBMETRO.Tests.Online {
             plugin.ShowMessage += (s, e) => { lock (messages) messages.Add(e.Message); };
             AppDomain.CurrentDomain.SetData("plugin", plugin);
             AppDomain.CurrentDomain.SetData("messages", messages);
-            AppDomain.CurrentDomain.SetData("disconnected", Wait(() => plugin.Status == OnlineStatus.Disconnected));
+            AppDomain.CurrentDomain.SetData("disconnected", Wait(() => plugin.Status == OnlineStatus.Offline));
             AppDomain.CurrentDomain.SetData("atrs", plugin.RegisteredATRs);
             AppDomain.CurrentDomain.SetData("retrying", Wait(() => { lock (messages) return messages.Contains("Reconnecting in 1 seconds."); }));
         }

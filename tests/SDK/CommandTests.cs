@@ -25,6 +25,7 @@ namespace OBMETRO.Tests.SDK {
             Assert.Single(select);
             Assert.Equal(new byte[] { 0x00, 0xA4, 0x04, 0x00, 5 }, new[] { select[0].APDU.Class, select[0].APDU.Instruction, select[0].APDU.Parameter1, select[0].APDU.Parameter2, select[0].APDU.LengthIn });
             Assert.Equal(aid, select[0].APDU.TXData);
+            Assert.Contains("\"CommandType\":\"Card_Access\"", Newtonsoft.Json.JsonConvert.SerializeObject(select[0]));   // as the server reads it
             Assert.Equal(t1.TransactionID, select[0].TransactionID);
             Assert.Equal(t1.CardSerial, select[0].SerialNumber);
             select = CommandFactory.SelectApplet(t0, aid);

@@ -75,13 +75,13 @@ namespace OBMETRO.Tests.SDK {
             // stopped, loaded, initialising, then the alpha.
             Assert.Equal("FFFF0000#FF0000FF#FFFFFF00#FF808080#FF00FF00#FF800080#FF008080#FF000080#FF", GraphicsHelpers.Colours);
             Icon icon = Icon.FromHandle(Filled(32, 32, Color.White).GetHicon());
-            Bitmap drawn = GraphicsHelpers.DrawStatiiOnIcon(icon, ServiceStatus.Running, OnlineStatus.Connected).ToBitmap();
+            Bitmap drawn = GraphicsHelpers.DrawStatiiOnIcon(icon, ServiceStatus.Running, OnlineStatus.Online).ToBitmap();
             Assert.True(Same(Color.Blue, drawn.GetPixel(5, 27)));
             Assert.True(Same(Color.Blue, drawn.GetPixel(20, 27)));
-            drawn = GraphicsHelpers.DrawStatiiOnIcon(icon, ServiceStatus.Stopped, OnlineStatus.Disconnected).ToBitmap();
+            drawn = GraphicsHelpers.DrawStatiiOnIcon(icon, ServiceStatus.Stopped, OnlineStatus.Offline).ToBitmap();
             Assert.True(Same(Color.FromArgb(0x80, 0, 0x80), drawn.GetPixel(5, 27)));
             Assert.True(Same(Color.Red, drawn.GetPixel(20, 27)));
-            drawn = GraphicsHelpers.DrawStatiiOnIcon(icon, ServiceStatus.None, OnlineStatus.FindingConnection).ToBitmap();
+            drawn = GraphicsHelpers.DrawStatiiOnIcon(icon, ServiceStatus.None, OnlineStatus.ProxyWait).ToBitmap();
             Assert.True(Same(Color.White, drawn.GetPixel(5, 27)));
             Assert.True(Same(Color.Yellow, drawn.GetPixel(20, 27)));
         }

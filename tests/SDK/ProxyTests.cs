@@ -7,9 +7,11 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
+using OBMETRO.SmartCard.Client.Online;
 using OBMETRO.SmartCard.Client.Plugins;
 using OBMETRO.SmartCard.Client.Plugins.Json;
 using Xunit;
+using static OBMETRO.Tests.Online.OnlineTests;
 
 namespace OBMETRO.Tests.SDK {
     /// <summary>
@@ -21,6 +23,7 @@ namespace OBMETRO.Tests.SDK {
         readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
         readonly string _expected;
         public int Passed;
+        public readonly System.Collections.Concurrent.ConcurrentQueue<string> Paths = new System.Collections.Concurrent.ConcurrentQueue<string>();
 
         public AuthenticatingProxy(string user, string password) {
             _expected = "Proxy-Authorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes(user + ":" + password));
@@ -43,6 +46,7 @@ namespace OBMETRO.Tests.SDK {
                         string answer = "HTTP/1.1 407 Proxy Authentication Required\r\nProxy-Authenticate: Basic realm=\"test\"\r\nContent-Length: 0\r\nConnection: close\r\n\r\n";
                         if (head.Contains(_expected)) {
                             Passed++;
+                            Paths.Enqueue(head[0].Split(' ')[1]);
                             using (WebClient web = new WebClient { Proxy = null }) {
                                 web.Headers[HttpRequestHeader.ContentType] = "application/json";
                                 string reply = web.UploadString(head[0].Split(' ')[1].Replace("obmetro.test", "127.0.0.1"), new string(body));
@@ -113,6 +117,41 @@ namespace OBMETRO.Tests.SDK {
                 Assert.Equal(6, later.Ping(6));
             }
             Registry.CurrentUser.DeleteSubKeyTree(StoredKey, false);
+        }
+
+        // These run inside the test's AppDomain, so they hand their findings back as domain data.
+        static void ConnectThroughTheProxy() {
+            OnlinePlugin plugin = new OnlinePlugin();
+            int asked = 0;
+            plugin.ProxyRequest += (s, e) => { asked++; Assert.Same(plugin, s); e.UserName = "station"; e.Password = "pr0xy"; };
+            AppDomain.CurrentDomain.SetData("plugin", plugin);
+            AppDomain.CurrentDomain.SetData("connected", Wait(() => plugin.Connected));
+            AppDomain.CurrentDomain.SetData("asked", asked);
+        }
+
+        static void ReadTheServerTime() {
+            AppDomain.CurrentDomain.SetData("time", ((OnlinePlugin)AppDomain.CurrentDomain.GetData("plugin")).ServerDateTime);
+        }
+
+        [Fact]
+        public void TheOnlinePluginsProxyRequestHandlerGivesARouteItsCredentialsAndTheServerTimeComesThroughIt() {
+            using (AuthenticatingProxy proxy = new AuthenticatingProxy("station", "pr0xy")) {
+                string folder;
+                AppDomain domain = Tracing.TracingTests.NewDomain("OnlineOBMETROConfig", typeof(Config).AssemblyQualifiedName,
+                    "<OnlineOBMETROConfig UrlRoot=\"" + Url + "\" ProxyAddresses=\"" + proxy.Address + "\" UseNoProxy=\"false\" UseSystemProxy=\"false\" StartTimeout=\"0\"/>", out folder);
+                try {
+                    domain.DoCallBack(ConnectThroughTheProxy);
+                    Assert.True((bool)domain.GetData("connected"));
+                    Assert.Equal(1, (int)domain.GetData("asked"));
+                    Func<int> serverTimes = () => proxy.Paths.Count(p => p.EndsWith("/General/GetServerTime"));
+                    Until(() => serverTimes() == 1);   // read once on connecting
+                    domain.DoCallBack(ReadTheServerTime);
+                    Assert.Equal(2, serverTimes());
+                    Assert.InRange((DateTime)domain.GetData("time"), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
+                } finally {
+                    AppDomain.Unload(domain);
+                }
+            }
         }
     }
 }

@@ -29,11 +29,7 @@ namespace OBMETRO.SmartCard.Client.Plugins
         /// <summary>
         /// The server sent a new skin.
         /// </summary>
-        SkinChange,
-        /// <summary>
-        /// Another name for Card_Access.
-        /// </summary>
-        APDU = Card_Access
+        SkinChange
     }
     #endregion
     #region Interfaces

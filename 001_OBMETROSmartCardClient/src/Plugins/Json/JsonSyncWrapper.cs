@@ -131,7 +131,7 @@ namespace OBMETRO.SmartCard.Client.Plugins.Json
                     _proxyServer = string.Empty;
                     _proxyCredentials = null;
                     _proxyType = ProxyType.None;
-                    Tracing.Tracing.Trace(TraceLevel.Information, "No Proxy");
+                    Tracing.Tracing.Trace(TraceLevel.Info, "No Proxy");
                     _proxyDetail = "null";
 
                     return;
@@ -154,7 +154,7 @@ namespace OBMETRO.SmartCard.Client.Plugins.Json
                 {
                     actualRandom = wrapper.ProxyPing(actualRandom + 1, _proxy);
                     _proxyType = ProxyType.NoAuthentication;
-                    Tracing.Tracing.Trace(TraceLevel.Information, "Proxy is NoAuthentication");
+                    Tracing.Tracing.Trace(TraceLevel.Info, "Proxy is NoAuthentication");
                     _proxyDetail += " NoAthentication";
                     return;
                 }
@@ -173,7 +173,7 @@ namespace OBMETRO.SmartCard.Client.Plugins.Json
                 {
                     actualRandom = wrapper.ProxyPing(actualRandom + 10, _proxy);
                     _proxyType = ProxyType.WindowsAuthentication;
-                    Tracing.Tracing.Trace(TraceLevel.Information, "Proxy is WindowsAuthentication");
+                    Tracing.Tracing.Trace(TraceLevel.Info, "Proxy is WindowsAuthentication");
                     _proxyDetail += " WindowsAuthentication";
                     return;
                 }
@@ -203,7 +203,7 @@ namespace OBMETRO.SmartCard.Client.Plugins.Json
                     {
                         actualRandom = wrapper.ProxyPing(actualRandom + 100, _proxy);
                         _proxyType = ProxyType.IntegratedAuthentication;
-                        Tracing.Tracing.Trace(TraceLevel.Information, "Proxy is Event based IntgratedAuthentication");
+                        Tracing.Tracing.Trace(TraceLevel.Info, "Proxy is Event based IntgratedAuthentication");
                         _proxyDetail += " EventAuthentication";
                         return;
                     }
@@ -226,7 +226,7 @@ namespace OBMETRO.SmartCard.Client.Plugins.Json
                     {
                         actualRandom = wrapper.ProxyPing(actualRandom + 1000, _proxy);
                         _proxyType = ProxyType.IntegratedAuthentication;
-                        Tracing.Tracing.Trace(TraceLevel.Information, "Proxy Retrieved IntegratedAuthentication");
+                        Tracing.Tracing.Trace(TraceLevel.Info, "Proxy Retrieved IntegratedAuthentication");
                         _proxyDetail += " Stored Authentication1";
                         return;
                     }
@@ -259,7 +259,7 @@ namespace OBMETRO.SmartCard.Client.Plugins.Json
                         {
                             actualRandom = wrapper.ProxyPing(actualRandom + 10000, _proxy);
                             _proxyType = ProxyType.IntegratedAuthentication;
-                            Tracing.Tracing.Trace(TraceLevel.Information, "Proxy is IntegratedAuthentication");
+                            Tracing.Tracing.Trace(TraceLevel.Info, "Proxy is IntegratedAuthentication");
                             if (proxyForm.cbPersist.Checked)
                                 StoreCredentials(proxyForm.tbUserName.Text, proxyForm.tbPassword.Text,
                                     proxyForm.tbDomain.Text);
@@ -270,14 +270,14 @@ namespace OBMETRO.SmartCard.Client.Plugins.Json
                         {
                             // The final failure is traced, not rethrown, so control falls through
                             // to ProxyType.Failed.
-                            Tracing.Tracing.Trace(TraceLevel.Information, "Final fall through with wx [{0}]\r\nsrc[{1}]\r\nst[{2}]", e.Message, e.Source, e.StackTrace);
+                            Tracing.Tracing.Trace(TraceLevel.Info, "Final fall through with wx [{0}]\r\nsrc[{1}]\r\nst[{2}]", e.Message, e.Source, e.StackTrace);
                         }
                     }
                 }
 
                 // All attempts failed, or the user cancelled the dialog.
                 _proxyType = ProxyType.Failed;
-                Tracing.Tracing.Trace(TraceLevel.Information, "Failed ping [{0}]", actualRandom);
+                Tracing.Tracing.Trace(TraceLevel.Info, "Failed ping [{0}]", actualRandom);
                 _proxyDetail += " Failed Proxy Authentication";
                 #endregion ProxyDiscovery
             }
@@ -474,6 +474,7 @@ namespace OBMETRO.SmartCard.Client.Plugins.Json
                     {
                         StreamReader reader = new StreamReader(webres.GetResponseStream());
                         result = reader.ReadToEnd();
+                        _isConnected = true;
                     }
 
                 }
