@@ -24,13 +24,18 @@ namespace OBMETRO.Tracing {
             }
         }
         /// <summary>
-        /// Mono's EventLogInstaller does not create the source, so it is created here when the
-        /// nested installers left it missing.
+        /// Mono's EventLogInstaller neither creates nor deletes the source, so it is created here
+        /// when the nested installers left it missing, and deleted on uninstall when they left it.
         /// </summary>
         public override void Install(IDictionary stateSaver) {
             base.Install(stateSaver);
             if (_installer != null && !EventLog.SourceExists(_installer.Source))
                 EventLog.CreateEventSource(_installer.Source, _installer.Log);
+        }
+        public override void Uninstall(IDictionary savedState) {
+            base.Uninstall(savedState);
+            if (_installer != null && EventLog.SourceExists(_installer.Source))
+                EventLog.DeleteEventSource(_installer.Source);
         }
         #region Make this a real program 
         /// <summary>

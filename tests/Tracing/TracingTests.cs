@@ -124,12 +124,19 @@ namespace OBMETRO.Tests.Tracing {
             OBMETRO.Tracing.Tracing.TraceLog("to the event log {0}", 6);
         }
 
+        static void Uninstall() {
+            new Installer().Uninstall(new Hashtable());
+        }
+
         [Fact]
-        public void TheInstallerRegistersTheSourceAndTraceLogWritesToTheEventLog() {
+        public void TheInstallerRegistersTheSourceAndTraceLogWritesToTheEventLogUntilUninstalled() {
             string log = Guid.NewGuid().ToString("N").Substring(0, 8), source = "OBMETROTest" + log;
-            RunInDomain("<TraceConfig LogFile=\"$DIR/trace.log\" EventLogSource=\"" + source + "\" EventLogName=\"" + log + "\"/>", InstallAndLog);
+            string config = "<TraceConfig LogFile=\"$DIR/trace.log\" EventLogSource=\"" + source + "\" EventLogName=\"" + log + "\"/>";
+            RunInDomain(config, InstallAndLog);
             Assert.True(EventLog.SourceExists(source));
             Assert.Contains(new EventLog(log).Entries.Cast<EventLogEntry>(), e => e.Message.Contains("[to the event log 6]"));
+            RunInDomain(config, Uninstall);
+            Assert.False(EventLog.SourceExists(source));
         }
     }
 }
