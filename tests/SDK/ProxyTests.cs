@@ -22,7 +22,6 @@ namespace OBMETRO.Tests.SDK {
     sealed class AuthenticatingProxy : IDisposable {
         readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
         readonly string _expected;
-        public int Passed;
         public readonly System.Collections.Concurrent.ConcurrentQueue<string> Paths = new System.Collections.Concurrent.ConcurrentQueue<string>();
 
         public AuthenticatingProxy(string user, string password) {
@@ -45,7 +44,6 @@ namespace OBMETRO.Tests.SDK {
                         for (int at = 0; at < length; ) at += reader.Read(body, at, length - at);
                         string answer = "HTTP/1.1 407 Proxy Authentication Required\r\nProxy-Authenticate: Basic realm=\"test\"\r\nContent-Length: 0\r\nConnection: close\r\n\r\n";
                         if (head.Contains(_expected)) {
-                            Passed++;
                             Paths.Enqueue(head[0].Split(' ')[1]);
                             using (WebClient web = new WebClient { Proxy = null }) {
                                 web.Headers[HttpRequestHeader.ContentType] = "application/json";
@@ -80,7 +78,7 @@ namespace OBMETRO.Tests.SDK {
                 sync.DetermineProxy();
                 Assert.Equal(1, asked);
                 Assert.Equal(77, sync.Ping(77));
-                Assert.Equal(2, proxy.Passed);
+                Assert.Equal(2, proxy.Paths.Count);
 
                 JsonSyncWrapper direct = new JsonSyncWrapper { Url = "http://127.0.0.1:18080/serviceApi/" };
                 direct.DetermineProxy();   // no proxy, nothing to ask
