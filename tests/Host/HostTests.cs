@@ -6,6 +6,7 @@ using OBMETRO.Tests.Online;
 using Xunit;
 
 namespace OBMETRO.Tests.Host {
+    [Collection("Card readers")]   // closing a card unpowers it for every other holder
     public class HostTests {
         [Fact]
         public void TheHostRunsBothPluginsAndTheCardToTheEnd() {

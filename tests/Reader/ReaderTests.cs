@@ -11,6 +11,7 @@ namespace OBMETRO.Tests.Reader {
     /// Against pcscd with vpcd: scripts/services.sh puts a T=1 card (serial 0102030405060708)
     /// in "Virtual PCD 00 00" and a T=0 card (serial 1112131415161718) in "Virtual PCD 00 01".
     /// </summary>
+    [Collection("Card readers")]   // closing a card unpowers it for every other holder
     public class ReaderTests {
         internal static readonly byte[] T1Clean = SharedHelpers.HexStringToByteArray("81804F0CA00000030603000300000000");
         internal static readonly byte[] T0Clean = SharedHelpers.HexStringToByteArray("8080318066B0840C016E0183009000");

@@ -34,27 +34,39 @@ namespace OBMETRO.Tests.SDK {
 
         void Serve() {
             try {
-                while (true)
-                    using (TcpClient client = _listener.AcceptTcpClient())
-                    using (NetworkStream stream = client.GetStream()) {
-                        StreamReader reader = new StreamReader(stream, Encoding.ASCII);
-                        string[] head = Enumerable.Repeat(0, 100).Select(_ => reader.ReadLine()).TakeWhile(l => !string.IsNullOrEmpty(l)).ToArray();
+                while (true) {
+                    TcpClient client = _listener.AcceptTcpClient();
+                    new Thread(() => Answer(client)) { IsBackground = true }.Start();
+                }
+            } catch (SocketException) { } catch (ObjectDisposedException) { }
+        }
+
+        // Mono may send the next request on a connection it has been told to close, so each
+        // connection is kept open and answered until the client closes it.
+        void Answer(TcpClient client) {
+            try {
+                using (client)
+                using (NetworkStream stream = client.GetStream()) {
+                    StreamReader reader = new StreamReader(stream, Encoding.ASCII);
+                    string[] head;
+                    while ((head = Enumerable.Repeat(0, 100).Select(_ => reader.ReadLine()).TakeWhile(l => !string.IsNullOrEmpty(l)).ToArray()).Length > 0) {
                         int length = head.Where(l => l.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase)).Select(l => int.Parse(l.Substring(15).Trim())).FirstOrDefault();
                         char[] body = new char[length];
                         for (int at = 0; at < length; ) at += reader.Read(body, at, length - at);
-                        string answer = "HTTP/1.1 407 Proxy Authentication Required\r\nProxy-Authenticate: Basic realm=\"test\"\r\nContent-Length: 0\r\nConnection: close\r\n\r\n";
+                        string answer = "HTTP/1.1 407 Proxy Authentication Required\r\nProxy-Authenticate: Basic realm=\"test\"\r\nContent-Length: 0\r\n\r\n";
                         if (head.Contains(_expected)) {
                             Paths.Enqueue(head[0].Split(' ')[1]);
                             using (WebClient web = new WebClient { Proxy = null }) {
                                 web.Headers[HttpRequestHeader.ContentType] = "application/json";
                                 string reply = web.UploadString(head[0].Split(' ')[1].Replace("obmetro.test", "127.0.0.1"), new string(body));
-                                answer = "HTTP/1.1 200 OK\r\nContent-Type: application/json\r\nContent-Length: " + Encoding.UTF8.GetByteCount(reply) + "\r\nConnection: close\r\n\r\n" + reply;
+                                answer = "HTTP/1.1 200 OK\r\nContent-Type: application/json\r\nContent-Length: " + Encoding.UTF8.GetByteCount(reply) + "\r\n\r\n" + reply;
                             }
                         }
                         byte[] bytes = Encoding.UTF8.GetBytes(answer);
                         stream.Write(bytes, 0, bytes.Length);
                     }
-            } catch (SocketException) { } catch (ObjectDisposedException) { }
+                }
+            } catch (IOException) { }
         }
 
         public void Dispose() { _listener.Stop(); }
