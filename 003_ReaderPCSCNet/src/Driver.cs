@@ -53,9 +53,8 @@ namespace ReaderPCSCNet
 
 		public Driver()
 		{
-			// The counter is static, so creating another Driver restarts handle numbering for
-			// every instance.
-			_lastHandle = 0;
+			// The counter is static and shared, so another Driver goes on numbering where the
+			// others are.
 		}
 		~Driver()
 		{
@@ -63,8 +62,8 @@ namespace ReaderPCSCNet
 			ClearReaders();
 		}
 		/// <summary>
-		/// Cards that are open leave the handle table before they are closed, so CloseCard finds
-		/// nothing and only the list entry is dropped here.
+		/// Cards that are open leave the handle table and are closed here, then the list entry is
+		/// dropped.
 		/// </summary>
 		private void ClearCards()
 		{
@@ -76,11 +75,9 @@ namespace ReaderPCSCNet
 					{
 						lock (_handles)
 						{
-							// The handle is removed first, so the CloseCard call that follows does
-							// not find it.
 							_handles.Remove(_cards[0].Handle);
 						}
-						CloseCard(_cards[0].Handle);
+						_cards[0].Close();
 					}
 					_cards[0] = null;
 					_cards.RemoveAt(0);
@@ -99,7 +96,7 @@ namespace ReaderPCSCNet
 						{
 							_handles.Remove(_readers[0].Handle);
 						}
-						CloseReader(_readers[0].Handle);
+						_readers[0].Close();
 					}
 					_readers[0] = null;
 					_readers.RemoveAt(0);
@@ -238,7 +235,7 @@ namespace ReaderPCSCNet
 		public override string GetCardAPDUTrace(ulong cardHandle)
 		{
 			SCCard card = CardFromHandle(cardHandle);
-			if (card != null)
+			if (card != null && card.ApduList.Count > 0)
 				return card.ApduList[card.ApduList.Count - 1].ToString();
 
 			return string.Empty;
@@ -465,10 +462,16 @@ namespace ReaderPCSCNet
 			}
 			Tracing.Trace(TraceLevel.Info, "Reader Groups: rv = [{0}], groups [{1}]", readerGroups.returnValue.ToString("X8"), fails.ToString());
 			if (readerGroups.returnValue != Imports.SCARD_S_SUCCESS)
+			{
+				Imports.SCardReleaseContext(hContext);
 				return false;
+			}
 			// Reached only on success, so data is expected to be non-null here.
 			if (readerGroups.data.Length == 0)
+			{
+				Imports.SCardReleaseContext(hContext);
 				return false;        // No groups?
+			}
 
 			// Loop through reader groups and retrieve the readers within them
 			foreach (string group in readerGroups.data)
@@ -495,6 +498,7 @@ namespace ReaderPCSCNet
 			if (names.Count == 0)
 			{
 				Tracing.Trace(TraceLevel.Error, "No reader names retrieved");
+				Imports.SCardReleaseContext(hContext);
 				return false;
 			}
 
@@ -546,13 +550,16 @@ namespace ReaderPCSCNet
 				ret.Controls.Add(SharedHelpers.NewLabel(Caption));
 				ret.Controls.Add(SharedHelpers.NewLabel("Version: " + Version));
 				ret.Controls.Add(SharedHelpers.NewLabel("Readers Detected"));
-				// Each reader is opened and then closed just to read its name. That resets its
-				// protocol and closes it even if a caller had it open.
+				// Each reader that is not open is opened and then closed just to read its name; one
+				// that a caller has open is read through its own handle and left as it is.
 				for (int loop = 0; loop < ReaderCount; loop++)
 				{
-					ulong handle = OpenReader(loop);
+					SCReader reader = ReaderByNumber(loop);
+					bool wasOpen = reader != null && reader.IsOpen;
+					ulong handle = wasOpen ? reader.Handle : OpenReader(loop);
 					ret.Controls.Add(SharedHelpers.NewLabel(loop.ToString() + " = " + GetReaderName(handle)));
-					CloseReader(handle);
+					if (!wasOpen)
+						CloseReader(handle);
 				}
 				ret.Controls.Add(SharedHelpers.NewLabel(string.Format("Registered ATRs: [{0}]", _registeredAtrs.Count)));
 				foreach (RegisteredATR atr in _registeredAtrs)

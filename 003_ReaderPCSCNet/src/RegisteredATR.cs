@@ -35,11 +35,14 @@ namespace ReaderPCSCNet
 			_atr = SharedHelpers.ByteSubArray(_data, 3, _data[2]);
 
 			// there's a bunch of other cards
-			// so we have to compute index into array for the other cards manually
+			// so we have to compute index into array for the other cards manually: each is its
+			// length, then that many bytes, as the ATR above
 			int numCards = _data[_data[2] + 3];
 
 			// any stuff following the other cards are apdus:
 			int idx = _data[2] + 4;
+			for (int card = 0; card < numCards; card++)
+				idx += _data[idx] + 1;
 			// Each block reports its own size; a size of zero or less would leave idx unchanged or
 			// moving back, so the loop would not end.
 			while (idx < _data.Length)

@@ -200,6 +200,7 @@ namespace ReaderPCSCNet
                 this.LastError = Imports.ErrorString(rv);
             }
 
+            this.IsOpen = result;
             return result;
         }
             
@@ -220,6 +221,7 @@ namespace ReaderPCSCNet
             this.LastError = Imports.ErrorString(rc);
 
             _cardHandle = IntPtr.Zero;
+            this.IsOpen = false;
             _atr = new Byte[] { };
             _cleanedATR = new Byte[] { };
             _cardSerial = new Byte[] { };

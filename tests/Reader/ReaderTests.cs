@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using OBMETRO;
@@ -12,7 +13,7 @@ namespace OBMETRO.Tests.Reader {
     /// in "Virtual PCD 00 00" and a T=0 card (serial 1112131415161718) in "Virtual PCD 00 01".
     /// </summary>
     [Collection("Card readers")]   // closing a card unpowers it for every other holder
-    public class ReaderTests {
+    public class ReaderTests : IDisposable {
         internal static readonly byte[] T1Clean = SharedHelpers.HexStringToByteArray("81804F0CA00000030603000300000000");
         internal static readonly byte[] T0Clean = SharedHelpers.HexStringToByteArray("8080318066B0840C016E0183009000");
         // A registered ATR: two bytes, the ATR's length, the ATR, a card count, then entries of
@@ -22,8 +23,14 @@ namespace OBMETRO.Tests.Reader {
         }
         internal static readonly string ReadSerial = "1008 80CA9F7F002D02 9000".Replace(" ", "");
 
-        static Driver Started(params byte[][] atrs) {
+        readonly List<Driver> _drivers = new List<Driver>();
+        // Each test's drivers close their cards as it ends, so that no driver's finalizer closes,
+        // and so unpowers, a card under a later test.
+        public void Dispose() { foreach (Driver driver in _drivers) driver.Initialise(); }
+
+        Driver Started(params byte[][] atrs) {
             Driver driver = new Driver();
+            _drivers.Add(driver);
             Assert.True(driver.Initialise());
             driver.RegisterATRs(atrs);
             return driver;
@@ -48,11 +55,26 @@ namespace OBMETRO.Tests.Reader {
             ulong card = driver.OpenCard(second);
             Assert.False(driver.IsReaderHandle(card));
             Assert.NotEqual(first, driver.OpenReader(0));
+            // another driver goes on from the same handle counter
+            new Driver();
+            Assert.NotEqual(driver.OpenCard(second), driver.OpenCard(second));
+        }
+
+        [Fact]
+        public void InitialiseClosesTheCardsItHadOpen() {
+            Driver other = Started(), driver = Started();
+            ulong kept = other.OpenCard(other.OpenReader(1));
+            driver.OpenCard(driver.OpenReader(1));
+            Assert.Equal(T0Clean, other.GetCardCleanATR(kept));
+            driver.Initialise();
+            Assert.Empty(other.GetCardCleanATR(kept));   // the closing driver unpowered the card
         }
 
         [Fact]
         public void ACardGivesItsAtrsAndItsSerialThroughTheRegisteredCommands() {
-            Driver driver = Started(Registered(T1Clean, ReadSerial), Registered(T0Clean, ReadSerial));
+            // the T0 card's entry names one other card, 3 bytes long, before its commands
+            byte[] withOtherCard = SharedHelpers.ByteArrayCombine(new byte[] { 0, 0, (byte)T0Clean.Length }, T0Clean, SharedHelpers.HexStringToByteArray("0103AABBCC" + ReadSerial));
+            Driver driver = Started(Registered(T1Clean, ReadSerial), withOtherCard);
             ulong reader = driver.OpenReader(0);
             ulong card = driver.OpenCard(reader, new byte[0]);
             Assert.NotEqual(0ul, card);
@@ -87,6 +109,7 @@ namespace OBMETRO.Tests.Reader {
         public void ApdusGoOutInEveryIsoCaseAndAreTraced() {
             Driver driver = Started();
             ulong t1 = driver.OpenCard(driver.OpenReader(0));
+            Assert.Equal(string.Empty, driver.GetCardAPDUTrace(t1));
             byte[] aid = { 0xA0, 0, 0, 0, 3 };
             Assert.Equal(new byte[] { 0x90, 0x00 }, driver.SendAPDU(t1, 0x00, 0xA4, 0x04, 0x00, 0, 0, 2, new byte[0]));
             Assert.Equal(47, driver.SendAPDU(t1, 0x80, 0xCA, 0x9F, 0x7F, 0, 0x2D, 2, new byte[0]).Length);
@@ -113,9 +136,11 @@ namespace OBMETRO.Tests.Reader {
             byte[] t1 = Registered(T1Clean, ReadSerial);
             Driver driver = Started(t1, new byte[0], null, (byte[])t1.Clone(), Registered(T0Clean, ReadSerial));
             Assert.Equal(new[] { t1, Registered(T0Clean, ReadSerial) }, driver.GetRegisteredATRs());
+            ulong open = driver.OpenReader(1);
             string[] texts = driver.Information.Controls.Cast<Control>().Select(c => c.Text).ToArray();
             Assert.Equal(new[] { "ReaderPCSCNet", "Version: " + typeof(Driver).Assembly.GetName().Version, "Readers Detected", "0 = Virtual PCD 00 00", "1 = Virtual PCD 00 01", "Registered ATRs: [2]" }, texts.Take(6));
             Assert.Equal(SharedHelpers.ByteArrayToHexString(T1Clean) + " [..O.............]", texts[6]);
+            Assert.True(driver.IsReaderHandle(open));   // the panel leaves a caller's reader open
         }
     }
 }
