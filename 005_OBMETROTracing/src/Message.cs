@@ -98,7 +98,8 @@ namespace OBMETRO.Tracing {
                 key.Close();
             }
             catch (Exception) { }
-            return new Guid(stationID);
+            Guid id;
+            return Guid.TryParse(stationID, out id) ? id : Guid.Empty;
         }
     }
 }

@@ -40,7 +40,10 @@ namespace OBMETRO.Tracing {
         /// <summary>
         /// Read data from the config file and load in.
         /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private static void LoadConfigSettings() {
+            // A thread that waited here while another loaded has nothing left to do.
+            if (_configLoaded) return;
             //Try to read the config file.
             try {
                 _config = (Config)ConfigurationManager.GetSection("TraceConfig");
@@ -111,10 +114,11 @@ namespace OBMETRO.Tracing {
         private static string FileName {
             get {
                 if (_emptyConfig) return string.Empty;
-                if (string.IsNullOrEmpty(_file)) _file = _config.LogFile;
+                // A file name with no folder is in the current folder.
+                if (string.IsNullOrEmpty(_file)) _file = Path.GetFullPath(_config.LogFile);
                 //If we have a changed day, recreate the filename.
                 if (_config.RollingFile && (_when.Date != DateTime.Now.Date)) {
-                    string sourceFile = _config.LogFile;
+                    string sourceFile = Path.GetFullPath(_config.LogFile);
                     _file = string.Format("{0}{1}{2}.{3}{4}",
                         Path.GetDirectoryName(sourceFile),
                         Path.DirectorySeparatorChar,
@@ -147,15 +151,18 @@ namespace OBMETRO.Tracing {
                         writer = File.AppendText(FileName);
                     else
                         writer = File.CreateText(FileName);
-                    while (_q.Count > 0) {
-                        line = string.Empty;
-                        lock (_q) {
-                            line = _q.Dequeue();
+                    try {
+                        while (_q.Count > 0) {
+                            line = string.Empty;
+                            lock (_q) {
+                                line = _q.Dequeue();
+                            }
+                            writer.WriteLine(line);
                         }
-                        writer.WriteLine(line);
+                        writer.Flush();
+                    } finally {
+                        writer.Close();
                     }
-                    writer.Flush();
-                    writer.Close();
                 }
                 GC.Collect();
             }
@@ -184,9 +191,12 @@ namespace OBMETRO.Tracing {
                                 Directory.CreateDirectory(Path.GetDirectoryName(specialFile));
                             writer = File.CreateText(specialFile);
                         }
-                        writer.WriteLine(entry.Value);
-                        writer.Flush();
-                        writer.Close();
+                        try {
+                            writer.WriteLine(entry.Value);
+                            writer.Flush();
+                        } finally {
+                            writer.Close();
+                        }
                     }
                     GC.Collect();
                 }
@@ -262,7 +272,7 @@ namespace OBMETRO.Tracing {
         public static readonly string MANAGEMENT_QUEUE = "MibeVelManagement";
         #endregion
         #region XML
-        private static XmlDocument _xd = null;
+        private static XmlDocument _xd = new XmlDocument();
         private static XmlElement _xl = null;
         internal static string Escape(string toEscape) {
             if (_xd == null)
@@ -286,11 +296,13 @@ namespace OBMETRO.Tracing {
             if (_emptyConfig) return;
             //Defaults to off.
             if (_config.WriteLogToFile || _config.WriteSpecialToFile || _config.WriteTraceToFile) {
+                // A writer from an earlier Start stops, so one writer empties the queue.
+                if (_qThread != null) _qThread.Abort();
                 _qThread = new Thread(new ThreadStart(QueueThreadContinue));
                 _qThread.IsBackground = true;
                 _qThread.Name = "OBMETRO Tracing Writer";
                 _qThread.Priority = ThreadPriority.BelowNormal;
-                _threadList.Add(_qThread);
+                RegisterThread(_qThread);
                 _qThread.Start();
             }
         }
@@ -464,7 +476,8 @@ namespace OBMETRO.Tracing {
                 key.Close();
             }
             catch (Exception) { }
-            return new Guid(stationID);
+            Guid id;
+            return Guid.TryParse(stationID, out id) ? id : Guid.Empty;
         }
         public static List<System.Threading.Thread> RegisteredThreads {
             get {
@@ -472,7 +485,7 @@ namespace OBMETRO.Tracing {
             }
         }
         public static void RegisterThread(Thread thread) {
-            _threadList.Add(thread);
+            lock (_threadList) _threadList.Add(thread);
         }
         [Description("Determine what Trace level is defined in the config file.")]
         public static TraceLevel LogLevel {

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Messaging;
 using System.Threading;
+using Microsoft.Win32;
 using OBMETRO.Tracing;
 using Xunit;
 using TraceLevel = OBMETRO.Tracing.TraceLevel;
@@ -116,6 +117,31 @@ namespace OBMETRO.Tests.Tracing {
                 Assert.Contains("<text>to the queue 5</text>", first);
                 Assert.Contains("<method>SendToQueue</method>", first);
                 Assert.Contains("<special>CARD</special>", second);
+            }
+        }
+
+        static void TraceAtStation() {
+            OBMETRO.Tracing.Tracing.Trace(TraceLevel.Error, "at a station {0}", 7);
+            OBMETRO.Tracing.Tracing.Stop();
+        }
+
+        [Fact]
+        public void AStationIdThatIsNoGuidAndALogFileWithNoFolderStillTrace() {
+            string queueName = "MibeVelTest" + Guid.NewGuid().ToString("N"), file = "obmetro-" + queueName + ".log";
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Reference Point\SmartcardClient")) {
+                key.SetValue("StationID", "station 9");
+                key.Flush();   // for the new AppDomain to read
+                try {
+                    RunInDomain("<TraceConfig WriteToQueues=\"true\" WriteTraceToFile=\"true\" LogFile=\"" + file + "\" TraceLevel=\"error\" QueueName=\"" + queueName + "\"/>", TraceAtStation);
+                } finally {
+                    key.DeleteValue("StationID");
+                }
+            }
+            Assert.Contains("[at a station 7]", File.ReadAllText(Today(Path.GetFileNameWithoutExtension(file))));
+            File.Delete(Today(Path.GetFileNameWithoutExtension(file)));
+            using (MessageQueue queue = new MessageQueue(@".\" + queueName, QueueAccessMode.Receive)) {
+                queue.Formatter = new XmlMessageFormatter(new[] { typeof(string) });
+                Assert.Contains("<text>at a station 7</text>", (string)queue.Receive(TimeSpan.FromSeconds(5)).Body);
             }
         }
 
