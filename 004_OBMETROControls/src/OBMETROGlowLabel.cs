@@ -127,7 +127,14 @@ namespace OBMETRO.Controls {
 				}
 			}
 			// The solid text is drawn last so it sits on top of the glow.
-			g.DrawString(this.Text, this.Font, new SolidBrush(this.ForeColor), new Point(left, top));
+			b.Dispose();
+			using(Brush fore = new SolidBrush(this.ForeColor)) g.DrawString(this.Text, this.Font, fore, new Point(left, top));
+		}
+
+		protected override void Dispose(bool disposing) {
+			// The timer would otherwise tick on, and keep the label alive, after it is disposed.
+			if(disposing) _timer.Dispose();
+			base.Dispose(disposing);
 		}
 
 	}

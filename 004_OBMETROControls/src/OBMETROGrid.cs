@@ -689,11 +689,11 @@ namespace OBMETRO.Controls
 			}
 
 			//draw the rect as a filled colorCell instead of just outline.
-			g.FillRectangle(new SolidBrush(colorCell), rect);
+			using (Brush brush = new SolidBrush(colorCell)) g.FillRectangle(brush, rect);
 			
 			//draw a pen outline around the rectangle in colorLine
 			if (this.ShowGridLines)
-				g.DrawRectangle(new Pen(this.GridLineColor), rect);
+				using (Pen pen = new Pen(this.GridLineColor)) g.DrawRectangle(pen, rect);
 
 			//add 3d effect to headers
 			if (colorCell == HeaderColor && this._3dHeaders)	
@@ -701,19 +701,19 @@ namespace OBMETRO.Controls
 				colorLight=ControlPaint.LightLight(HeaderColor);
 				colorDark=ControlPaint.Dark(HeaderColor);	
 
-				if (CellColor.Equals(SystemColors.ButtonFace))
+				if (HeaderColor.Equals(SystemColors.ButtonFace))
 				{
 					colorLight = SystemColors.ButtonHighlight;
 					colorDark = SystemColors.ButtonShadow;
 				}
 
 				//top - left
-				g.DrawLine(new Pen(colorLight), (rect.Left + 2), (rect.Bottom - 1), (rect.Left + 2), (rect.Top + 2));
-				g.DrawLine(new Pen(colorLight), (rect.Left + 2), (rect.Top + 2), (rect.Right - 1), (rect.Top + 2));
+				using (Pen pen = new Pen(colorLight)) g.DrawLine(pen, (rect.Left + 2), (rect.Bottom - 1), (rect.Left + 2), (rect.Top + 2));
+				using (Pen pen = new Pen(colorLight)) g.DrawLine(pen, (rect.Left + 2), (rect.Top + 2), (rect.Right - 1), (rect.Top + 2));
 
 				//right - bottom
-				g.DrawLine(new Pen(colorDark), (rect.Right - 1), (rect.Top + 1), (rect.Right - 1), (rect.Bottom - 1));
-				g.DrawLine(new Pen(colorDark), (rect.Left + 1), (rect.Bottom - 1), (rect.Right - 1), (rect.Bottom - 1));
+				using (Pen pen = new Pen(colorDark)) g.DrawLine(pen, (rect.Right - 1), (rect.Top + 1), (rect.Right - 1), (rect.Bottom - 1));
+				using (Pen pen = new Pen(colorDark)) g.DrawLine(pen, (rect.Left + 1), (rect.Bottom - 1), (rect.Right - 1), (rect.Bottom - 1));
 				}
 
 			//display header text if this is a header or the cell "data" object
@@ -767,7 +767,8 @@ namespace OBMETRO.Controls
 
 			//draw the text
 			if (!string.IsNullOrEmpty(drawString))
-				g.DrawString(drawString, this.Font, new SolidBrush(colorText), rectString, alignFormat);
+				using (Brush brush = new SolidBrush(colorText)) g.DrawString(drawString, this.Font, brush, rectString, alignFormat);
+			alignFormat.Dispose();
 
 		}
 

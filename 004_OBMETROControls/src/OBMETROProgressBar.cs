@@ -88,6 +88,7 @@ namespace OBMETRO.Controls {
 				// can throw.
 				if(value < this.Minimum) throw new Exception("Maximum must be more than Minimum");
 				_maximum = value;
+				if(_value > _maximum) _value = _maximum;   // the value stays in the range
 				this.Invalidate();
 			}
 		}
@@ -97,7 +98,9 @@ namespace OBMETRO.Controls {
 			get { return _minimum; }
 			set {
 				if(value > this.Maximum) throw new Exception("Minimum must be less than Maximum");
-				_minimum = value; Invalidate();
+				_minimum = value;
+				if(_value < _minimum) _value = _minimum;
+				Invalidate();
 			}
 		}
 
@@ -134,6 +137,7 @@ namespace OBMETRO.Controls {
 
 			SolidBrush brush = new SolidBrush(this.BackColor);
 			e.Graphics.FillRectangle(brush, new Rectangle(0, 0, this.ClientRectangle.Width - 1, this.ClientRectangle.Height - 1));
+			brush.Dispose();
 
 			// Returns early when the range is zero, which also keeps the division below from
 			// dividing by zero.
@@ -148,7 +152,8 @@ namespace OBMETRO.Controls {
 			int pf = (int)((_orientation == Orientation.Horizontal) ? Width : Height) * (_value - _minimum) / (_maximum - _minimum);
 			if(_drawAsBlocks) {
 				int w = (int)((_orientation == Orientation.Horizontal) ? Width : Height);
-				int h = ((_orientation == Orientation.Horizontal) ? Height : Width) - 1;
+				// At least one pixel, so that a bar one pixel thick or less still ends its loops.
+				int h = Math.Max(1, ((_orientation == Orientation.Horizontal) ? Height : Width) - 1);
 
 				// Blocks are square, with a side equal to the thickness less one. The fill is
 				// rounded to whole blocks: it goes up to the next boundary if it passes the
@@ -166,7 +171,8 @@ namespace OBMETRO.Controls {
 			if(_orientation == Orientation.Vertical) pf = Height - pf;
 
 
-			if(pf == 0) {
+			// An empty fill: a vertical one has its top edge at the bottom.
+			if(pf == ((_orientation == Orientation.Vertical) ? Height : 0)) {
 				DrawBorder(e.Graphics);
 				DrawText(e.Graphics);
 				return;
@@ -174,12 +180,12 @@ namespace OBMETRO.Controls {
 
 			if(_flatColor) {
 				if(_orientation == Orientation.Horizontal) {
-					e.Graphics.FillRectangle(new SolidBrush(this.BarColor), new Rectangle(0, 0, pf, Height));
-					e.Graphics.DrawLine(new Pen(this.BorderColor), new Point(pf, 0), new Point(pf, this.Height));
+					using(Brush bar = new SolidBrush(this.BarColor)) e.Graphics.FillRectangle(bar, new Rectangle(0, 0, pf, Height));
+					using(Pen pen = new Pen(this.BorderColor)) e.Graphics.DrawLine(pen, new Point(pf, 0), new Point(pf, this.Height));
 				}
 				else {
-					e.Graphics.FillRectangle(new SolidBrush(this.BarColor), new Rectangle(0, pf, Width, Height));
-					e.Graphics.DrawLine(new Pen(this.BorderColor), new Point(0, pf), new Point(this.Width, pf));
+					using(Brush bar = new SolidBrush(this.BarColor)) e.Graphics.FillRectangle(bar, new Rectangle(0, pf, Width, Height));
+					using(Pen pen = new Pen(this.BorderColor)) e.Graphics.DrawLine(pen, new Point(0, pf), new Point(this.Width, pf));
 				}
 			} else {
 				if(_orientation == Orientation.Horizontal) {
@@ -192,7 +198,7 @@ namespace OBMETRO.Controls {
 					LinearGradientBrush b = new LinearGradientBrush(new Point(1, 1), new Point(1, Height / 2), n, _barColor);
 					e.Graphics.FillRectangle(b, r);
 					b.Dispose();
-					e.Graphics.FillRectangle(new SolidBrush(_barColor), f);
+					using(Brush bar = new SolidBrush(_barColor)) e.Graphics.FillRectangle(bar, f);
 					b = new LinearGradientBrush(new Point(1, (Height / 3) * 2), new Point(1, Height - 1), this.BarColor, o);
 					e.Graphics.FillRectangle(b, i);
 					b.Dispose();
@@ -203,7 +209,7 @@ namespace OBMETRO.Controls {
 					LinearGradientBrush b = new LinearGradientBrush(new Point(1, 1), new Point(Width / 2, 1), n, _barColor);
 					e.Graphics.FillRectangle(b, r);
 					b.Dispose();
-					e.Graphics.FillRectangle(new SolidBrush(_barColor), f);
+					using(Brush bar = new SolidBrush(_barColor)) e.Graphics.FillRectangle(bar, f);
 					b = new LinearGradientBrush(new Point((Width / 3) * 2, 1), new Point(Width - 1, 1), this.BarColor, o);
 					e.Graphics.FillRectangle(b, i);
 					b.Dispose();
@@ -213,17 +219,17 @@ namespace OBMETRO.Controls {
 			// spacing used for rounding above.
 			if(_drawAsBlocks) {
 				if(_orientation == Orientation.Horizontal) {
-					int h = this.Height - 1;
+					int h = Math.Max(1, this.Height - 1);
 					int mm = h;
 					while(mm < pf) {
-						e.Graphics.DrawLine(new Pen(this.BackColor), mm, 1, mm, this.Height - 1);
+						using(Pen pen = new Pen(this.BackColor)) e.Graphics.DrawLine(pen, mm, 1, mm, this.Height - 1);
 						mm += h;
 					}
 				} else {
-					int h = this.Width - 1;
+					int h = Math.Max(1, this.Width - 1);
 					int mm = Height - h;
 					while(mm > pf) {
-						e.Graphics.DrawLine(new Pen(this.BackColor), 1, mm, this.Width - 1, mm);
+						using(Pen pen = new Pen(this.BackColor)) e.Graphics.DrawLine(pen, 1, mm, this.Width - 1, mm);
 						mm -= h;
 					}
 				}
@@ -234,7 +240,7 @@ namespace OBMETRO.Controls {
 
 		protected void DrawBorder(Graphics g) {
 			Rectangle rect = new Rectangle(0, 0, this.ClientRectangle.Width - 1, this.ClientRectangle.Height - 1);
-			g.DrawRectangle(new Pen(this.BorderColor, 1), rect);
+			using(Pen pen = new Pen(this.BorderColor, 1)) g.DrawRectangle(pen, rect);
 		}
 
 		protected void DrawText(Graphics g) {
@@ -261,7 +267,7 @@ namespace OBMETRO.Controls {
 			int t = (int)(this.Height - size.Height) / 2;
 			int l = (int)(this.Width - size.Width) / 2;
 
-			g.DrawString(str, this.Font, new SolidBrush(this.ForeColor), new Point(l, t));
+			using(Brush fore = new SolidBrush(this.ForeColor)) g.DrawString(str, this.Font, fore, new Point(l, t));
 		}
 
 		#endregion

@@ -150,11 +150,13 @@ namespace OBMETRO.Controls
             string sFound = FindResource(assembly, resourceName);
             if (!string.IsNullOrEmpty(sFound))
             {
-                Stream stream = assembly.GetManifestResourceStream(sFound);
+                using (Stream stream = assembly.GetManifestResourceStream(sFound))
                 if (stream != null)
                 {
                     StringBuilder sb = new StringBuilder();
                     byte[] buffer = new byte[4096];
+                    char[] chars = new char[4096];
+                    Decoder decoder = new UTF8Encoding().GetDecoder();
                     int n = stream.Read(buffer, 0, 4096);
 
                     // An empty resource yields an empty string, and so does a name that is not
@@ -163,9 +165,9 @@ namespace OBMETRO.Controls
                     {
                         while (n > 0) // stop when 0
                         {
-                            // Each 4096 byte chunk is decoded on its own, so a multi-byte UTF-8
-                            // character split across two chunks would be decoded incorrectly.
-                            sb.Append(new UTF8Encoding().GetString(buffer,0,n));
+                            // One decoder for all chunks keeps a UTF-8 character that is split
+                            // across two chunks whole.
+                            sb.Append(chars, 0, decoder.GetChars(buffer, 0, n, chars, 0));
                             // A short read is taken as the end of the stream.
                             if (n < 4096) { break; } // got all the remainder
                             n = stream.Read(buffer, 0, 4096);
@@ -417,6 +419,7 @@ namespace OBMETRO.Controls
             _timer.Enabled = false;
             _timer = null;
             _button = null;
+            _form.Dispose();
             _form = null;
             return result;
         }
@@ -493,6 +496,7 @@ namespace OBMETRO.Controls
             _timer.Enabled = false;
             _timer = null;
             _button = null;
+            _form.Dispose();
             _form = null;
             return result;
         }
@@ -602,9 +606,8 @@ namespace OBMETRO.Controls
             panel.Dock = DockStyle.Bottom;
             _form.Controls.Add(panel);
 
-            // Enter triggers the unplaced Ignore sizing button rather than one of the visible
-            // buttons.
-            _form.AcceptButton = okButton;
+            // Enter chooses the default button.
+            _form.AcceptButton = _button;
             // The form height is the caption, the label with its top and bottom margins, and the
             // button panel.
             _form.Height = (captionHeight + LABEL_BORDER_TOP + label.Height + LABEL_BORDER_BOTTOM + panel.Height);
@@ -616,8 +619,11 @@ namespace OBMETRO.Controls
         static void _form_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Closing the window with the title bar close box gives Cancel, so the result becomes
-            // the default button's result instead. The same happens when the Cancel button itself
-            // is pressed while another button is the default. With no single default it stays.
+            // the default button's result instead, unless the box has a Cancel button: then
+            // Cancel is a choice of its own. With no single default it stays.
+            if (_button != null)
+                foreach (Control button in _button.Parent.Controls)
+                    if (((Button)button).DialogResult == DialogResult.Cancel) return;
             if (_form.DialogResult == DialogResult.Cancel && _button != null) _form.DialogResult = _button.DialogResult;
         }
 

@@ -47,6 +47,13 @@ namespace OBMETRO.Tests.Controls {
             OBMETROProgressBar bar = new OBMETROProgressBar { Size = new Size(100, 11), BackColor = Color.White, BarColor = Color.Green, FlatColors = true, Value = 150 };
             Assert.Equal(100, bar.Value);
             Assert.Throws<Exception>(() => bar.Minimum = 200);
+            OBMETROProgressBar tall = new OBMETROProgressBar { Size = new Size(11, 100), BackColor = Color.White, BarColor = Color.Green, FlatColors = true, Orientation = Orientation.Vertical, Value = 100 };
+            Assert.Equal(Color.Green.ToArgb(), Paint(tall).GetPixel(5, 5).ToArgb());   // full to the top
+            tall.Maximum = 60;
+            Assert.Equal(60, tall.Value);
+            OBMETROProgressBar thin = new OBMETROProgressBar { Size = new Size(100, 1), FlatColors = true, DrawAsBlocks = true };
+            thin.Value = 50;
+            Paint(thin);   // its blocks are a pixel wide at least, so the painting ends
             bar.Value = 32;
             Bitmap plain = Paint(bar);
             Assert.Equal(Color.Green.ToArgb(), plain.GetPixel(31, 5).ToArgb());
@@ -112,6 +119,7 @@ namespace OBMETRO.Tests.Controls {
                 // No single default button: the count runs unseen, a click gives its own result and a timeout OK
                 Assert.Equal(DialogResult.Yes, ShowWatched(() => OBMETROTimeoutForm.Show("Print it?", "Printer", OBMETROTimeoutForm.Buttons.Okay | OBMETROTimeoutForm.Buttons.Yes | OBMETROTimeoutForm.Buttons.No), "&Yes"));
                 Assert.Equal(DialogResult.OK, OBMETROTimeoutForm.Show("Print it?", "Printer", OBMETROTimeoutForm.Buttons.YesNo, OBMETROTimeoutForm.Buttons.Okay, 2));
+                Assert.Equal(DialogResult.Cancel, ShowWatched(() => OBMETROTimeoutForm.Show("Print it?", "Printer", OBMETROTimeoutForm.Buttons.OkayCancel, OBMETROTimeoutForm.Buttons.Okay, 5), "&Cancel"));
             } finally {
                 main.Close();
             }
