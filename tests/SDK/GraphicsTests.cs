@@ -96,6 +96,13 @@ namespace OBMETRO.Tests.SDK {
             Assert.True(Same(Color.Green, drawn.GetPixel(5, 75)));
             Assert.True(Same(Color.White, drawn.GetPixel(5, 25)));
             Assert.Throws<Exception>(() => bar.Minimum = 151);
+            bar.Value = 150;   // full, to the top
+            bar.DrawToBitmap(drawn, new Rectangle(0, 0, 11, 100));
+            Assert.True(Same(Color.Green, drawn.GetPixel(5, 25)));
+            bar.Maximum = 120;
+            Assert.Equal(120, bar.Value);
+            bar.Minimum = bar.Maximum = 130;
+            Assert.Equal(130, bar.Value);
         }
 
         [Fact]

@@ -89,12 +89,14 @@ namespace OBMETRO.Tests.SDK {
                 sync.ProxyRequest += (s, e) => { asked++; e.UserName = "station"; e.Password = "pr0xy"; };
                 sync.DetermineProxy();
                 Assert.Equal(1, asked);
+                Assert.True(sync.IsProxied);
                 Assert.Equal(77, sync.Ping(77));
                 Assert.Equal(2, proxy.Paths.Count);
 
                 JsonSyncWrapper direct = new JsonSyncWrapper { Url = "http://127.0.0.1:18080/serviceApi/" };
                 direct.DetermineProxy();   // no proxy, nothing to ask
                 Assert.Equal(78, direct.Ping(78));
+                Assert.False(direct.IsProxied);
             }
         }
 
@@ -121,7 +123,8 @@ namespace OBMETRO.Tests.SDK {
                 Assert.NotNull(Registry.CurrentUser.OpenSubKey(StoredKey).GetValue("ProxySettings"));
 
                 JsonSyncWrapper later = Through(proxy);
-                later.DetermineProxy();   // the stored credentials answer; no form this time
+                later.ProxyRequest += (s, e) => { e.UserName = "station"; e.Password = "wrong"; };
+                later.DetermineProxy();   // the stored credentials answer after the event's fail; no form this time
                 typist.Stop();
                 Assert.Equal(1, forms);
                 Assert.Equal(6, later.Ping(6));

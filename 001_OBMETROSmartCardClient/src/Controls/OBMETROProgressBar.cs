@@ -130,6 +130,8 @@ namespace OBMETRO.SmartCard.Client.Controls
 					throw( new Exception("Maximum must be more than Minimum"));
 
 				_maximum = value;
+				// The value stays in the range.
+				if(_value > _maximum) _value = _maximum;
 				Invalidate();
 			}
 		}
@@ -147,6 +149,7 @@ namespace OBMETRO.SmartCard.Client.Controls
 					throw( new Exception("Minimum must be less than Maximum"));
 
 				_minimum = value;
+				if(_value < _minimum) _value = _minimum;
 				Invalidate();
 			} 
 		}
@@ -216,6 +219,7 @@ namespace OBMETRO.SmartCard.Client.Controls
 		{
 			SolidBrush backReset = new SolidBrush(this.BackColor);
 			e.Graphics.FillRectangle( backReset,	new Rectangle(0,0,ClientRectangle.Width-1,ClientRectangle.Height-1));
+			backReset.Dispose();
 
 			int barVal;
 
@@ -238,7 +242,8 @@ namespace OBMETRO.SmartCard.Client.Controls
 					int max = ((_orientation == Orientation.Horizontal) ? this.Width : this.Height );
 					// Blocks are square, one pixel shorter than the cross-axis size, so a 150x15
 					// horizontal bar gets 14-pixel blocks.
-					int blockWidth = ((_orientation == Orientation.Horizontal) ? this.Height : this.Width ) - 1;
+					// At least one pixel, so that a bar one pixel thick or less still ends its loops.
+					int blockWidth = Math.Max(1, ((_orientation == Orientation.Horizontal) ? this.Height : this.Width ) - 1);
 					int tries = blockWidth;
 
 					while(tries < barVal)
@@ -266,8 +271,9 @@ namespace OBMETRO.SmartCard.Client.Controls
 				if( _orientation == Orientation.Vertical)
 					barVal = this.Height - barVal;
 
-				// if the value is 0, ie too small to draw, we must show at least the border names
-				if(barVal == 0)
+				// if the value is 0, ie too small to draw, we must show at least the border names; a
+				// vertical fill of 0 has its top edge at the bottom
+				if(barVal == ((_orientation == Orientation.Vertical) ? this.Height : 0))
 				{
 					this.DrawBorder(e.Graphics);
 					DrawText(e.Graphics);
@@ -281,22 +287,22 @@ namespace OBMETRO.SmartCard.Client.Controls
 						if(_orientation == Orientation.Horizontal)
 						{
 							// draw the complete bar (flat colored)
-							e.Graphics.FillRectangle( new SolidBrush(this.BarColor),
+							using (Brush bar = new SolidBrush(this.BarColor)) e.Graphics.FillRectangle( bar,
 																				new Rectangle(0, 0, barVal, Height));
 
 							// draw the edge bar
-							e.Graphics.DrawLine(	new  Pen(this.BorderColor),
+							using (Pen edge = new Pen(this.BorderColor)) e.Graphics.DrawLine(	edge,
 																		new Point(barVal,0),
 																		new Point(barVal, Height));
 						}
 						else
 						{
 							// draw the complete bar (flat colored)
-							e.Graphics.FillRectangle( new SolidBrush(this.BarColor),
+							using (Brush bar = new SolidBrush(this.BarColor)) e.Graphics.FillRectangle( bar,
 																				new Rectangle(0, barVal, Width, Height));
  
 							// draw the edge bar
-							e.Graphics.DrawLine(	new  Pen(this.BorderColor),
+							using (Pen edge = new Pen(this.BorderColor)) e.Graphics.DrawLine(	edge,
 																		new Point(0, barVal),
 																		new Point( Width, barVal));
 						}
@@ -334,7 +340,7 @@ namespace OBMETRO.SmartCard.Client.Controls
 							outerFill.Dispose();
 
 							// center
-							e.Graphics.FillRectangle(new SolidBrush(this._barColor), middleFillRect);
+							using (Brush middle = new SolidBrush(this._barColor)) e.Graphics.FillRectangle(middle, middleFillRect);
 
 							// bottom
 							outerFill = new LinearGradientBrush( new Point(1, Height / 3 * 2),
@@ -369,7 +375,7 @@ namespace OBMETRO.SmartCard.Client.Controls
 							e.Graphics.FillRectangle(outerFill, outerFillRect);
 							outerFill.Dispose();
 
-							e.Graphics.FillRectangle(new SolidBrush(this._barColor), middleFillRect);
+							using (Brush middle = new SolidBrush(this._barColor)) e.Graphics.FillRectangle(middle, middleFillRect);
 
 							outerFill = new LinearGradientBrush( new Point(Width / 3 * 2, 1),
 								new Point( Width - 1,1),	_barColor,
@@ -388,19 +394,19 @@ namespace OBMETRO.SmartCard.Client.Controls
 						{
 							// Gaps sit at every block-width step, matching the rounding above so
 							// that lines fall on block edges.
-							int width = this.Height - 1;
+							int width = Math.Max(1, this.Height - 1);
 							int final = width;
 
 							// draw block lines using background color
 							while(final < barVal) 
 							{
-								e.Graphics.DrawLine(new Pen(BackColor), final, 1, final, this.Height - 1);
+								using (Pen gap = new Pen(BackColor)) e.Graphics.DrawLine(gap, final, 1, final, this.Height - 1);
 								final += width;
 							}
 						}
 						else
 						{
-							int width = this.Width - 1;
+							int width = Math.Max(1, this.Width - 1);
 							// Vertical gaps are stepped upward from the bottom, down to the top of
 							// the fill.
 							int final = this.Height - width;
@@ -408,7 +414,7 @@ namespace OBMETRO.SmartCard.Client.Controls
 							// draw block lines using background color
 							while(final > barVal) 
 							{
-								e.Graphics.DrawLine(new Pen(BackColor), 1, final, this.Width - 1, final);
+								using (Pen gap = new Pen(BackColor)) e.Graphics.DrawLine(gap, 1, final, this.Width - 1, final);
 								final -= width;
 							}
 						}
@@ -427,7 +433,7 @@ namespace OBMETRO.SmartCard.Client.Controls
   protected void DrawBorder(System.Drawing.Graphics g)
 		{
 			Rectangle borderShape = new Rectangle(0,0,ClientRectangle.Width - 1,ClientRectangle.Height - 1);
-			g.DrawRectangle(new Pen(this.BorderColor, 1.0f), borderShape);
+			using (Pen border = new Pen(this.BorderColor, 1.0f)) g.DrawRectangle(border, borderShape);
 		}
 
   /// <summary>
@@ -464,7 +470,7 @@ namespace OBMETRO.SmartCard.Client.Controls
 			int y = (int)(this.Height - sz.Height)/2;
 			int x = (int)(this.Width - sz.Width)/2;
 
-			g.DrawString(text, this.Font,  new SolidBrush(this.ForeColor), new Point(x,y));
+			using (Brush fore = new SolidBrush(this.ForeColor)) g.DrawString(text, this.Font,  fore, new Point(x,y));
 		}
 	}
 }

@@ -185,8 +185,10 @@ namespace OBMETRO.SmartCard.Client.Graphics
             if (img != null && bmp != null)
             {
                 // The resource bitmap is stretched to the control's client size without keeping
-                // its aspect ratio.
-                return ResizeBitmap(bmp, img.ClientSize.Width, img.ClientSize.Height);
+                // its aspect ratio; the full-size one is done with then.
+                Bitmap resized = ResizeBitmap(bmp, img.ClientSize.Width, img.ClientSize.Height);
+                bmp.Dispose();
+                return resized;
             }
 
             return bmp;
@@ -222,7 +224,9 @@ namespace OBMETRO.SmartCard.Client.Graphics
             // minimum never enters this loop, so ms still holds the original input bytes.
             while (!isMinSize)
             {
-                sourceToScale = ScaleBitmap(sourceToScale, .95f, .95f);
+                Bitmap scaled = ScaleBitmap(sourceToScale, .95f, .95f);
+                sourceToScale.Dispose();
+                sourceToScale = scaled;
 
                 ms.Close();
                 ms = new MemoryStream(); //reset it
@@ -236,8 +240,7 @@ namespace OBMETRO.SmartCard.Client.Graphics
             //now if it is still too big, we must compress it more
             bool isSmall = ms.Length <= maxBytes;
             // If the image is still too large, it is re-encoded with quality falling by 5 each
-            // pass. The first pass repeats quality 95, and once quality goes below 0 the encoder
-            // parameter is out of range.
+            // pass. The first pass repeats quality 95, and quality 0 is the last try.
             while (!isSmall)
             {
                 ms.Close();
@@ -246,7 +249,7 @@ namespace OBMETRO.SmartCard.Client.Graphics
                 myEncoderParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, quality);
                 sourceToScale.Save(ms, myImageCodecInfo, myEncoderParameters); //save it as result
 
-                isSmall = ms.Length <= maxBytes;
+                isSmall = ms.Length <= maxBytes || quality <= 0;
                 // Quality drops only after the check, so the value that produced the accepted
                 // bytes is the one before this decrement.
                 quality -= 5;
@@ -271,9 +274,11 @@ namespace OBMETRO.SmartCard.Client.Graphics
             g.DrawImage(inputBmp, srcArea, srcArea, System.Drawing.GraphicsUnit.Pixel);
 			g.Dispose();
 			
-			// A copy is re-encoded in the source's RawFormat; the intermediate bitmap is never
-			// disposed.
-			return ConvertBitmap(outputBmp, inputBmp.RawFormat);
+			// A copy is re-encoded in the source's RawFormat; the intermediate bitmap is done with
+			// then.
+			Bitmap converted = ConvertBitmap(outputBmp, inputBmp.RawFormat);
+			outputBmp.Dispose();
+			return converted;
 		}
 			
 		[Description("Convert a Bitmap into an Bitmap of the desired format.")]
@@ -359,6 +364,9 @@ namespace OBMETRO.SmartCard.Client.Graphics
                 //Restore SmoothingMode and dispose exteria
                 graphics.SmoothingMode = oldSmoothingMode;
                 graphics.Dispose();
+                brush.Dispose();
+                pen.Dispose();
+                path.Dispose();
 
                 return bitmap;
             }
@@ -373,22 +381,25 @@ namespace OBMETRO.SmartCard.Client.Graphics
 			Point img1Pos = new Point(0, 0);
 			Point img2Pos = new Point(0, 0);
 			
-			// Sizes add along the join direction only; the other dimension stays at img1's size,
-			// so a taller or wider img2 is cropped. Cross-axis centring below can give a negative
-			// offset.
+			// Sizes add along the join direction; the other dimension is the larger of the two,
+			// and the smaller image is centred on it below.
 			switch(direction)
 			{
 				case FlowDirection.LeftToRight:
 					finalWidth = img1.Width + img2.Width;
+					finalHeight = Math.Max(img1.Height, img2.Height);
 					break;
 				case FlowDirection.RightToLeft:
 					finalWidth = img2.Width + img1.Width;
+					finalHeight = Math.Max(img1.Height, img2.Height);
 					break;
 				case FlowDirection.BottomUp:
 					finalHeight = img1.Height + img2.Height;
+					finalWidth = Math.Max(img1.Width, img2.Width);
 					break;
 				case FlowDirection.TopDown:
 					finalHeight = img1.Height + img2.Height;
+					finalWidth = Math.Max(img1.Width, img2.Width);
 					break;
 			}
 			
@@ -430,6 +441,8 @@ namespace OBMETRO.SmartCard.Client.Graphics
 		{
 			// middle of rectangle
 			Point point = new Point(rect.X + rect.Width / 2, rect.Y + rect.Height / 2);
+			// The caller's own transform comes back at the end.
+			GraphicsState state = g.Save();
 
 			// Set Rotate point for all next transformations
 			g.TranslateTransform(point.X, point.Y);
@@ -443,7 +456,7 @@ namespace OBMETRO.SmartCard.Client.Graphics
 			g.DrawString(text, font, br, rect, format);
 			
 			// Reset rotation
-			g.ResetTransform();
+			g.Restore(state);
 
 		}
 
@@ -479,6 +492,10 @@ namespace OBMETRO.SmartCard.Client.Graphics
 			g.DrawString(waterMarkText, waterMarkFont, frontBrush, new PointF(x, y), format);
 
 			g.Dispose ();
+			waterMarkFont.Dispose();
+			format.Dispose();
+			backBrush.Dispose();
+			frontBrush.Dispose();
 		}
 
 		[Description("Draw the text as a Watermark to a Bitmap with a default text size.")]
@@ -556,8 +573,10 @@ namespace OBMETRO.SmartCard.Client.Graphics
 			}
 			
 			// GetHicon makes an unmanaged icon handle, and Icon.FromHandle does not take ownership
-			// of it.
-			return Icon.FromHandle(retVal.GetHicon());
+			// of it; the bitmap is done with once the handle is made.
+			Icon merged = Icon.FromHandle(retVal.GetHicon());
+			retVal.Dispose();
+			return merged;
 		}
 		
 		[Description("Convert an Icon into an Image.")]
@@ -596,7 +615,7 @@ namespace OBMETRO.SmartCard.Client.Graphics
 		{
 			try
 			{
-				Brush statusBrush = new SolidBrush(Color.Transparent);
+				Brush statusBrush = null;
 				
 				Bitmap bmp = new Bitmap(icon.Width, icon.Height);
 				
@@ -635,6 +654,7 @@ namespace OBMETRO.SmartCard.Client.Graphics
 								break;
 					}
 					g.FillRectangle(statusBrush, new Rectangle(ssLocation, statusSize));
+					statusBrush.Dispose();
 					
 					//ORGANISATION STATUS
 					try
@@ -666,11 +686,14 @@ namespace OBMETRO.SmartCard.Client.Graphics
 									break;
 						}
 						g.FillRectangle(statusBrush, new Rectangle(orgLocation, statusSize));
+						statusBrush.Dispose();
 					}
 					catch{}
 				}
 				
-				return Icon.FromHandle(bmp.GetHicon());
+				Icon drawn = Icon.FromHandle(bmp.GetHicon());
+				bmp.Dispose();
+				return drawn;
 			}
 			catch
 			{
@@ -845,7 +868,7 @@ namespace OBMETRO.SmartCard.Client.Graphics
 				if (CharactersFitted == DrawText.Length)
 					Fits = true;
 				else
-					Fnt = new Font(FontName, (float)(Fnt.Size * 0.9));
+					Fnt = new Font(FontName, (float)(Fnt.Size * 0.9), Fnt.Style);
 			}
 			
 			DestGraphic.DrawString(DrawText, Fnt, DrawBrush, Rect, Format);		
@@ -870,7 +893,7 @@ namespace OBMETRO.SmartCard.Client.Graphics
                                           new float[] {0, 1, 0, 0, 0},
                                           new float[] {0, 0, 1, 0, 0},
                                           new float[] {0, 0, 0, 1, 0},
-                                          new float[] {FinalValue, FinalValue, FinalValue, 1, 1}
+                                          new float[] {FinalValue, FinalValue, FinalValue, 0, 1}
                                       };
 	
 			//create ColorMatrix using float matrix
@@ -945,7 +968,7 @@ namespace OBMETRO.SmartCard.Client.Graphics
 		[Description("Draws a line onto another image")]
 		public static void DrawLineToImage(Graphics destGraphics, int startX, int startY, int endX, int endY, Color color, float thickness)
 		{
-			destGraphics.DrawLine(PenFromColourSize(color, thickness), startX, startY, endX, endY);
+			using (Pen pen = PenFromColourSize(color, thickness)) destGraphics.DrawLine(pen, startX, startY, endX, endY);
 		}
 		
 		[Description("Draw a rectangle onto another image (with scaling factors)")]
@@ -957,7 +980,7 @@ namespace OBMETRO.SmartCard.Client.Graphics
 		[Description("Draw a rectangle onto another image")]
 		public static void DrawRectToImage(Graphics destGraphic, int x, int y, int width, int height, Color color, float thickness)
 		{
-			destGraphic.DrawRectangle(PenFromColourSize(color, thickness), x, y, width, height);
+			using (Pen pen = PenFromColourSize(color, thickness)) destGraphic.DrawRectangle(pen, x, y, width, height);
 		}
 		
 		[Description("Draw a filled rectangle onto another image (with scaling factors)")]
@@ -969,8 +992,8 @@ namespace OBMETRO.SmartCard.Client.Graphics
 		[Description("Draw a filled rectangle onto another image")]
 		public static void DrawRectToImage(Graphics destGraphic, int x, int y, int width, int height, Color color, Color fill, float thickness)
 		{
-			destGraphic.FillRectangle(new SolidBrush(fill), new Rectangle(x, y, width, height));
-			destGraphic.DrawRectangle(PenFromColourSize(color, thickness), x, y, width, height);
+			using (Brush brush = new SolidBrush(fill)) destGraphic.FillRectangle(brush, new Rectangle(x, y, width, height));
+			using (Pen pen = PenFromColourSize(color, thickness)) destGraphic.DrawRectangle(pen, x, y, width, height);
 		}
 		
 		[Description("Draw a filled circle onto another image (with scaling factors)")]
@@ -985,8 +1008,8 @@ namespace OBMETRO.SmartCard.Client.Graphics
 			// x and y are the centre; the bounding box spans twice each radius.
 			Rectangle circleArea = new Rectangle(x - xRadius, y - yRadius, 2 * xRadius, 2 * yRadius);
 			
-			destGraphic.FillEllipse(new SolidBrush(fill), circleArea);
-			destGraphic.DrawEllipse(PenFromColourSize(color, thickness), circleArea);
+			using (Brush brush = new SolidBrush(fill)) destGraphic.FillEllipse(brush, circleArea);
+			using (Pen pen = PenFromColourSize(color, thickness)) destGraphic.DrawEllipse(pen, circleArea);
 		}
 		
 		[Description("Draw a filled triangle onto another image (with scaling factors)")]
@@ -1005,8 +1028,8 @@ namespace OBMETRO.SmartCard.Client.Graphics
 			// Repeating the first point closes the outline explicitly for DrawPolygon.
 			Points[3] = Points[0];
 			
-			destGraphic.FillPolygon(new SolidBrush(fill), Points, FillMode.Winding);
-			destGraphic.DrawPolygon(PenFromColourSize(color, thickness), Points);
+			using (Brush brush = new SolidBrush(fill)) destGraphic.FillPolygon(brush, Points, FillMode.Winding);
+			using (Pen pen = PenFromColourSize(color, thickness)) destGraphic.DrawPolygon(pen, Points);
 		}
 		
 		[Description("Draw a string of text rotated to the specified angle onto an image (with scaling factors)")]
@@ -1083,9 +1106,8 @@ namespace OBMETRO.SmartCard.Client.Graphics
 						}
 						else
 						{
-							// The smaller font is built from the name and size alone, so a Bold
-							// style picked above is lost after the first shrink.
-							drawFont = new Font(fontName, drawFont.Size * 0.95f);
+							// The smaller font keeps the style picked above.
+							drawFont = new Font(fontName, drawFont.Size * 0.95f, drawFont.Style);
 						}
 					}
 				}
@@ -1160,6 +1182,7 @@ namespace OBMETRO.SmartCard.Client.Graphics
 
             //draw passed in image onto graphics object
             g.DrawImage(image, new PointF(0, 0));
+            g.Dispose();
 
             return rotatedBmp;
         }

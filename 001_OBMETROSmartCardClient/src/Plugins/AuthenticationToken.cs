@@ -21,7 +21,8 @@ namespace OBMETRO.SmartCard.Client.Plugins
                 {
                     lock (SyncRoot)
                     {
-                        _instance = new AuthenticationToken();
+                        if (null == _instance)
+                            _instance = new AuthenticationToken();
                     }
                 }
                 return _instance;

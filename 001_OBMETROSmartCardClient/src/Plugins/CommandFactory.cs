@@ -761,10 +761,10 @@ namespace OBMETRO.SmartCard.Client.Plugins
             result.Add(TraceCommand(payload, "Authenticating... Stage 3 of 3"));
             foreach (SmartcardCommand c in payload.CommandList)
             {
-                // Message is used here without a null check, so a finished command whose Message
-                // is null throws NullReferenceException.
-                if (c.Done && 
-                    c.Message.Equals(CommandMessages.MSG_AUTHENTICATION_EXT_AUTH, StringComparison.OrdinalIgnoreCase) &&
+                // A finished command with no Message, such as an unlabelled step, is not the
+                // EXTERNAL AUTHENTICATE.
+                if (c.Done &&
+                    string.Equals(c.Message, CommandMessages.MSG_AUTHENTICATION_EXT_AUTH, StringComparison.OrdinalIgnoreCase) &&
                     SharedHelpers.WasCommandSuccessful(c))
                 {
                     authenticated = true;

@@ -70,7 +70,7 @@ namespace OBMETRO.SmartCard.Client.Plugins.Json
 
         public bool IsProxied
         {
-            get { return _proxyChecked && string.IsNullOrEmpty(ProxyAddress); }
+            get { return _proxyChecked && !string.IsNullOrEmpty(ProxyAddress); }
         }
 
         public IWebProxy Proxy
@@ -216,8 +216,8 @@ namespace OBMETRO.SmartCard.Client.Plugins.Json
                     }
                 }
 
-                // check for stored password
-                if (_proxyCredentials == null)
+                // check for stored password, also when the event's credentials failed
+                if (_proxyCredentials == null || eventHandler != null)
                     _proxyCredentials = RetrieveStoredCredentials();
                 if (_proxyCredentials != null)
                 {
@@ -297,7 +297,7 @@ namespace OBMETRO.SmartCard.Client.Plugins.Json
                 try
                 {
                     RegistryKey currentUser = Registry.CurrentUser;
-                    RegistryKey settingsKey = currentUser.OpenSubKey(PROXY_SETTINGS_KEY, false);
+                    using (RegistryKey settingsKey = currentUser.OpenSubKey(PROXY_SETTINGS_KEY, false))
                     if (settingsKey != null)
                     {
                         string hexString = (string)settingsKey.GetValue(PROXY_SETTINGS_NAME, null);
@@ -645,7 +645,7 @@ namespace OBMETRO.SmartCard.Client.Plugins.Json
                         CardReader cr = new CardReader();
                         cr.Description = descriptions[index];
                         cr.ReaderID = ids[index];
-                        _readers.Add(ids[index], cr);
+                        if (!_readers.ContainsKey(ids[index])) _readers.Add(ids[index], cr);
                     }
                 }
         }
@@ -656,7 +656,7 @@ namespace OBMETRO.SmartCard.Client.Plugins.Json
             {
                 lock (_readers)
                 {
-                    _readers.Add(cr.ReaderID, cr);
+                    if (!_readers.ContainsKey(cr.ReaderID)) _readers.Add(cr.ReaderID, cr);
                 }
             }
         }
@@ -670,7 +670,7 @@ namespace OBMETRO.SmartCard.Client.Plugins.Json
                     CardReader cr = new CardReader();
                     cr.ReaderID = id;
                     cr.Description = description;
-                    _readers.Add(cr.ReaderID, cr);
+                    if (!_readers.ContainsKey(cr.ReaderID)) _readers.Add(cr.ReaderID, cr);
                 }
             }
         }
