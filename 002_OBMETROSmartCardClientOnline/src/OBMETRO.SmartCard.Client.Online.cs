@@ -212,9 +212,8 @@ namespace OBMETRO.SmartCard.Client.Online
                         if (_plugin != null && _plugin.Enabled)
                             _plugin.Status = OnlineStatus.Online;
                     }
-                    // Returns true even when the plugin is disabled and no request was sent, so
-                    // callers go on to make the service call.
-                    return true;
+                    // A disabled plugin sends no request and makes no service call.
+                    return _plugin.Enabled;
                 }
                 catch (Exception ex)
                 {
@@ -303,11 +302,10 @@ namespace OBMETRO.SmartCard.Client.Online
             try
             {
                 Locked = false;
-                // Unlock re-applies the last requested address, which was held back while locked.
-                // The service path is appended here but not in the Url setter, and the Equals call
-                // throws if no address was ever requested, since _desiredUrl is then null.
-                if (!_desiredUrl.Equals(base.Url))
-                    base.Url = _desiredUrl + "/OBMETRO.SmartCard.Service.ManagementService.svc";
+                // Unlock re-applies the last requested address, which was held back while locked,
+                // as the Url setter does; with no address requested there is none to apply.
+                if (!String.IsNullOrEmpty(_desiredUrl) && !_desiredUrl.Equals(base.Url))
+                    base.Url = _setUrl = _desiredUrl;
             }
             finally
             {
@@ -382,13 +380,13 @@ namespace OBMETRO.SmartCard.Client.Online
                     int Pass = 0;
                     try
                     {
-                        // Unlike CardInserted, a null reply is not replaced here, and
-                        // TraceCommands below would then throw on it.
+                        // As in CardInserted, a null reply becomes an empty array.
                         retCommand = base.ProcessResponse(
                             commandList,
                             stationID,
                             readerID);
                         _plugin.Status = OnlineStatus.Online;
+                        if (retCommand == null) retCommand = new SmartcardCommand[0];
                         Pass = -1;
                     }
                     catch (WebException wex)
@@ -461,12 +459,12 @@ namespace OBMETRO.SmartCard.Client.Online
                     int Pass = 0;
                     try
                     {
-                        // The fetched skin is discarded and null is always returned, whether the
-                        // call succeeds or fails.
+                        // The fetched skin is returned; null when the call fails.
                         Skin retval = base.GetSkin(skinID);
                         _plugin.Status = OnlineStatus.Online;
                         Pass = -1;
-                    }
+                        return retval;
+                        }
                     catch (WebException wex)
                     {
                         if (SharedHelpers.IsProxyException(wex))

@@ -686,7 +686,9 @@ namespace OBMETRO.SmartCard.Client.Online
                 catch (Exception ex)
                 {
                     Tracing.Tracing.Trace(TraceLevel.Error, "Unable to load Config\r\nMsg [{0}]\r\nSrc [{1}]\r\nST [{2}]", ex.Message, ex.Source, ex.StackTrace);
-                    _config = null;
+                    // The defaults stand in, so the plug-in is still made and its threads have
+                    // their intervals.
+                    _config = new Config();
                     Tracing.Tracing.TraceSpecial(@"ONLINECFG", "Type = [{0}]\r\nAssembly = [{1}]\r\nFull Name = [{2}]", _config.GetType().ToString(), Assembly.GetAssembly(_config.GetType()).EscapedCodeBase, Assembly.GetAssembly(_config.GetType()).FullName);
                 }
             }
@@ -848,10 +850,8 @@ namespace OBMETRO.SmartCard.Client.Online
         /// </summary>
         private void CheckerThreadRunner()
         {
-            // we are running
-            _started = true;
-
-            // loop while we are started
+            // loop while we are started; Start sets the flag, so a Stop that comes before this
+            // thread runs still counts
             while (_started)
             {
                 // Heartbeats are skipped while disabled or disconnected, but the loop keeps
@@ -871,8 +871,18 @@ namespace OBMETRO.SmartCard.Client.Online
                             registerReaderNames.Add(reader.Description);
                         }
 
-                        HeartbeatInfo data = _sync.DoHeartbeat(SERVICE_DESCRIPTION, this.StationID, UserData);
-                        _lastHeartbeat = DateTime.UtcNow;
+                        // A failed heartbeat goes offline, as a failed call does, and leaves the
+                        // thread running.
+                        try
+                        {
+                            HeartbeatInfo data = _sync.DoHeartbeat(SERVICE_DESCRIPTION, this.StationID, UserData);
+                            _lastHeartbeat = DateTime.UtcNow;
+                        }
+                        catch (Exception ex)
+                        {
+                            Tracing.Tracing.Trace(TraceLevel.Error, "Heartbeat failed: msg [{0}]", ex.Message);
+                            base.Status = OnlineStatus.Offline;
+                        }
                     }
                 }
 
@@ -1069,7 +1079,9 @@ namespace OBMETRO.SmartCard.Client.Online
         /// </summary>
         public override void Start()
         {
-            // A live checker is never doubled. A finished one is replaced below.
+            // A live checker is never doubled: one that a Stop has not ended yet runs on. A
+            // finished one is replaced below.
+            _started = true;
             if (_checkerThread != null && _checkerThread.IsAlive) return;
 
             if (_checkerThread != null)
@@ -1377,7 +1389,7 @@ namespace OBMETRO.SmartCard.Client.Online
             int value = _rand.Next();
 
             // The server must echo the random value back. Any other reply counts as no response.
-            return _sync.Ping(value) == value;
+            return _sync != null && _sync.Ping(value) == value;
         }
 
         /// <summary>
@@ -1587,7 +1599,8 @@ namespace OBMETRO.SmartCard.Client.Online
 
                 // This heartbeat includes the main application version in the description, unlike
                 // the periodic one in CheckerThreadRunner.
-                HeartbeatInfo data = _sync.DoHeartbeat(SERVICE_DESCRIPTION + MainAppVersion.ToString(), this.StationID, UserData);
+                // An unknown version (no main application found) adds nothing.
+                HeartbeatInfo data = _sync.DoHeartbeat(SERVICE_DESCRIPTION + Convert.ToString(MainAppVersion), this.StationID, UserData);
 
                 // A null heartbeat reply marks the plugin disconnected without changing Status, so
                 // Connected turns false while the status can still read Connected.
@@ -1605,11 +1618,12 @@ namespace OBMETRO.SmartCard.Client.Online
             {
                 List<Guid> registerReaderIDs = new List<Guid>();
 
-                // build lists of readers
-                foreach (var reader in _sync.CardReaders)
-                {
-                    registerReaderIDs.Add(reader.ReaderID);
-                }
+                // build lists of readers; none while there is no connection
+                if (_sync != null)
+                    foreach (var reader in _sync.CardReaders)
+                    {
+                        registerReaderIDs.Add(reader.ReaderID);
+                    }
 
                 return registerReaderIDs.ToArray();
             }
@@ -1624,11 +1638,12 @@ namespace OBMETRO.SmartCard.Client.Online
             {
                 List<string> registerReaderNames = new List<string>();
 
-                // build lists of readers
-                foreach (var reader in _sync.CardReaders)
-                {
-                    registerReaderNames.Add(reader.Description);
-                }
+                // build lists of readers; none while there is no connection
+                if (_sync != null)
+                    foreach (var reader in _sync.CardReaders)
+                    {
+                        registerReaderNames.Add(reader.Description);
+                    }
 
                 return registerReaderNames.ToArray();
             }

@@ -37,12 +37,12 @@ namespace OBMETRO.SmartCard.Client.Online
 
         /// <summary>
         /// ProxyAddress is "System" here only so Description does not report unproxied; passing
-        /// false still leaves that address, which the next method then tries as a named proxy.
+        /// false leaves no address, so the route is direct.
         /// </summary>
         public ProxyData(string url, bool useSystemProxy)
         {
             URL = url;
-            ProxyAddress = "System";
+            ProxyAddress = useSystemProxy ? "System" : string.Empty;
             UseSystemProxy = useSystemProxy;
             Connected = false;
         }
@@ -120,7 +120,7 @@ namespace OBMETRO.SmartCard.Client.Online
                         try
                         {
                             RegistryKey LHKCU = Registry.CurrentUser;
-                            RegistryKey IeSettings = LHKCU.OpenSubKey(INTERNET_SETTINGS_KEY, false);
+                            using (RegistryKey IeSettings = LHKCU.OpenSubKey(INTERNET_SETTINGS_KEY, false))
                             if (IeSettings != null)
                             {
                                 // When ProxyEnable is off, the route falls back to the system
@@ -150,6 +150,9 @@ namespace OBMETRO.SmartCard.Client.Online
                                                             ex.Message,
                                                             ex.Source,
                                                             ex.StackTrace);
+                            // falls back to the system proxy, as when the registry has it off
+                            UseRegistryProxy     = false;
+                            _sync.Proxy          = WebRequest.GetSystemWebProxy();
                         }
                     }
                     else

@@ -185,6 +185,8 @@ namespace OBMETRO.Tests.Online {
             AppDomain.CurrentDomain.SetData("plugin", plugin);
             AppDomain.CurrentDomain.SetData("messages", messages);
             AppDomain.CurrentDomain.SetData("disconnected", Wait(() => plugin.Status == OnlineStatus.Offline));
+            AppDomain.CurrentDomain.SetData("pinged", plugin.Ping());
+            AppDomain.CurrentDomain.SetData("readers", plugin.ReaderIDs.Length + plugin.ReaderNames.Length);
             AppDomain.CurrentDomain.SetData("atrs", plugin.RegisteredATRs);
             AppDomain.CurrentDomain.SetData("retrying", Wait(() => { lock (messages) return messages.Contains("Reconnecting in 1 seconds."); }));
         }
@@ -193,6 +195,7 @@ namespace OBMETRO.Tests.Online {
             OnlinePlugin plugin = (OnlinePlugin)AppDomain.CurrentDomain.GetData("plugin");
             List<string> messages = (List<string>)AppDomain.CurrentDomain.GetData("messages");
             AppDomain.CurrentDomain.SetData("connected", Wait(() => { lock (messages) return messages.Any(m => m.StartsWith("Fastest proxy is ")); }) && plugin.Connected);
+
             AppDomain.CurrentDomain.SetData("atrs", plugin.RegisteredATRs);
             lock (messages) AppDomain.CurrentDomain.SetData("messages", messages.ToArray());
             plugin.Stop();
@@ -207,6 +210,8 @@ namespace OBMETRO.Tests.Online {
             try {
                 domain.DoCallBack(ConnectWhenTheServerComes);
                 Assert.True((bool)domain.GetData("disconnected"));
+                Assert.False((bool)domain.GetData("pinged"));
+                Assert.Equal(0, (int)domain.GetData("readers"));
                 Assert.Equal(new byte[][] { new byte[0] }, (byte[][])domain.GetData("atrs"));
                 Assert.True((bool)domain.GetData("retrying"));
                 string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs", "OnlineServer", "bin", "Debug", "net48", "OnlineServer.exe");
@@ -217,6 +222,29 @@ namespace OBMETRO.Tests.Online {
                 Assert.Contains((string[])domain.GetData("messages"), m => m.StartsWith("Fastest proxy is "));
             } finally {
                 if (server != null) server.Kill();
+                AppDomain.Unload(domain);
+            }
+        }
+
+        static void MadeWithABrokenConfig() {
+            OnlinePlugin plugin = new OnlinePlugin();
+            plugin.Start();
+            plugin.Stop();   // before its heartbeat thread has run
+            AppDomain.CurrentDomain.SetData("stopped", Wait(() => !plugin.IsRunning, 5));
+            plugin.Start();   // as the consuming program does
+            AppDomain.CurrentDomain.SetData("running", Wait(() => plugin.IsRunning));
+            plugin.Stop();
+        }
+
+        [Fact]
+        public void AConfigThatDoesNotLoadStillMakesAPluginThatStartsAndStops() {
+            string folder;
+            AppDomain domain = Tracing.TracingTests.NewDomain("OnlineOBMETROConfig", typeof(Config).AssemblyQualifiedName, "<OnlineOBMETROConfig UrlRoot=\"http://127.0.0.1:18081/serviceApi/\" StartTimeout=\"soon\"/>", out folder);
+            try {
+                domain.DoCallBack(MadeWithABrokenConfig);
+                Assert.True((bool)domain.GetData("stopped"));
+                Assert.True((bool)domain.GetData("running"));
+            } finally {
                 AppDomain.Unload(domain);
             }
         }
