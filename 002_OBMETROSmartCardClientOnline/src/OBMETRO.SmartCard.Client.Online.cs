@@ -464,7 +464,7 @@ namespace OBMETRO.SmartCard.Client.Online
                         _plugin.Status = OnlineStatus.Online;
                         Pass = -1;
                         return retval;
-                        }
+                    }
                     catch (WebException wex)
                     {
                         if (SharedHelpers.IsProxyException(wex))

@@ -126,8 +126,8 @@ namespace OBMETRO.Controls {
 					g.DrawString(this.Text, this.Font, b, new Point(left + i, top + j));
 				}
 			}
-			// The solid text is drawn last so it sits on top of the glow.
 			b.Dispose();
+			// The solid text is drawn last so it sits on top of the glow.
 			using(Brush fore = new SolidBrush(this.ForeColor)) g.DrawString(this.Text, this.Font, fore, new Point(left, top));
 		}
 
