@@ -275,8 +275,6 @@ namespace OBMETRO.Tracing {
         private static XmlDocument _xd = new XmlDocument();
         private static XmlElement _xl = null;
         internal static string Escape(string toEscape) {
-            if (_xd == null)
-                _xd = new XmlDocument();
             lock (_xd) {
                 if (_xl == null)
                     _xl = _xd.CreateElement("xl");
