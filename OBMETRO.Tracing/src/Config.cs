@@ -13,7 +13,7 @@ namespace OBMETRO.Tracing {
         /// </summary>
         public Config() { }
         /// <summary>
-        /// Writes all loga entries to a StreamWriter based log file. This could be slower.
+        /// Writes all log entries to a StreamWriter based log file. This could be slower.
         /// This would never be used in production.
         /// </summary>
         [ConfigurationProperty("WriteLogToFile", DefaultValue = false, IsRequired = false)]

@@ -135,7 +135,7 @@ namespace OBMETRO.Tracing {
             while (true) {
                 if (!_emptyConfig) {
                     if (_q.Count > 0) WriteQ();
-                    if (_q2.Count > 0) WriteSpecialQ();
+                    if (_specialQ.Count > 0) WriteSpecialQ();
                 }
                 Thread.Sleep(1000);
             }
@@ -153,7 +153,6 @@ namespace OBMETRO.Tracing {
                         writer = File.CreateText(FileName);
                     try {
                         while (_q.Count > 0) {
-                            line = string.Empty;
                             lock (_q) {
                                 line = _q.Dequeue();
                             }
@@ -172,11 +171,10 @@ namespace OBMETRO.Tracing {
             StringString entry;
             string specialFile;
             StreamWriter writer;
-            while (_q2.Count > 0) {
+            while (_specialQ.Count > 0) {
                 try {
-                    entry = new StringString(string.Empty, string.Empty);
-                    lock (_q2) {
-                        entry = _q2.Dequeue();
+                    lock (_specialQ) {
+                        entry = _specialQ.Dequeue();
                     }
                     if (!_emptyConfig && !string.IsNullOrEmpty(entry.Key) && !string.IsNullOrEmpty(entry.Value)) {
                         specialFile = string.Format("{0}{1}{2}{1}{3}",
@@ -272,15 +270,15 @@ namespace OBMETRO.Tracing {
         public static readonly string MANAGEMENT_QUEUE = "MibeVelManagement";
         #endregion
         #region XML
-        private static XmlDocument _xd = new XmlDocument();
-        private static XmlElement _xl = null;
+        private static XmlDocument _escapeDocument = new XmlDocument();
+        private static XmlElement _escapeElement = null;
         internal static string Escape(string toEscape) {
-            lock (_xd) {
-                if (_xl == null)
-                    _xl = _xd.CreateElement("xl");
-                lock (_xl) {
-                    _xl.InnerText = toEscape;
-                    return _xl.InnerXml;
+            lock (_escapeDocument) {
+                if (_escapeElement == null)
+                    _escapeElement = _escapeDocument.CreateElement("xl");
+                lock (_escapeElement) {
+                    _escapeElement.InnerText = toEscape;
+                    return _escapeElement.InnerXml;
                 }
             }
         }
@@ -310,7 +308,7 @@ namespace OBMETRO.Tracing {
                 _qThread.Abort();
             }
             if (_q.Count > 0) WriteQ();
-            if (_q2.Count > 0) WriteSpecialQ();
+            if (_specialQ.Count > 0) WriteSpecialQ();
         }
         #endregion
 
@@ -435,9 +433,9 @@ namespace OBMETRO.Tracing {
                         outText,
                         string.Format(text, parameters));
                     logFileName = key + (_config.ThreadsInFiles ? "_" + Thread.CurrentThread.Name : "");
-                    lock (_q2) {
+                    lock (_specialQ) {
                         try {
-                            _q2.Enqueue(new StringString(logFileName, outText));
+                            _specialQ.Enqueue(new StringString(logFileName, outText));
                             result = true;
                         }
                         catch { }
@@ -509,7 +507,7 @@ namespace OBMETRO.Tracing {
         private static DateTime _when = DateTime.MinValue;
         private static string _file = string.Empty;
         private static Queue<string> _q = new Queue<string>();
-        private static Queue<StringString> _q2 = new Queue<StringString>();
+        private static Queue<StringString> _specialQ = new Queue<StringString>();
         private static List<string> _excluded = new List<string>();
         private static List<string> _included = new List<string>();
         private static List<Thread> _threadList = new List<Thread>();
