@@ -89,7 +89,7 @@ namespace OBMETRO.Controls {
 
 			// An alpha of 15 is very faint on its own. The glow builds up from the many
 			// overlapping copies drawn below.
-			Brush b = new SolidBrush(Color.FromArgb(15, _glow));
+			Brush glow = new SolidBrush(Color.FromArgb(15, _glow));
 
 			g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
 			g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBilinear;
@@ -107,7 +107,7 @@ namespace OBMETRO.Controls {
 				this.TextAlign == ContentAlignment.MiddleRight) top = (int)(this.Height - size.Height) / 2;
 			if(this.TextAlign == ContentAlignment.BottomCenter ||
 				this.TextAlign == ContentAlignment.BottomLeft ||
-				this.TextAlign == ContentAlignment.BottomRight) top = (int)this.Height - (int)size.Height;
+				this.TextAlign == ContentAlignment.BottomRight) top = this.Height - (int)size.Height;
 
 			if(this.TextAlign == ContentAlignment.BottomLeft ||
 				this.TextAlign == ContentAlignment.MiddleLeft ||
@@ -123,10 +123,10 @@ namespace OBMETRO.Controls {
 			// per paint, so a large Blur makes painting slow.
 			for(int i = -_blur / 2; i <= _blur / 2; i++) {
 				for(int j = -_blur / 2; j <= _blur / 2; j++) {
-					g.DrawString(this.Text, this.Font, b, new Point(left + i, top + j));
+					g.DrawString(this.Text, this.Font, glow, new Point(left + i, top + j));
 				}
 			}
-			b.Dispose();
+			glow.Dispose();
 			// The solid text is drawn last so it sits on top of the glow.
 			using(Brush fore = new SolidBrush(this.ForeColor)) g.DrawString(this.Text, this.Font, fore, new Point(left, top));
 		}

@@ -427,7 +427,7 @@ namespace OBMETRO.Controls
 			}
 		}
 		#endregion
-		#region " Colume Count Work and column width management "
+		#region " Column Count Work and column width management "
 
 		internal void AdjustColWidths()
 		{
@@ -947,21 +947,21 @@ namespace OBMETRO.Controls
 				int rowDelta = this._mouseEnd.Y - this._mouseStart.Y;
 				
 				Grid.OBMETROGridRow row = this._rows.GetRow(this._cellStart.Y);
-				int previousWidth = row.Height;
-				int newWidth = row.Height + rowDelta;
+				int previousHeight = row.Height;
+				int newHeight = row.Height + rowDelta;
 
 				// Same strict minimum rule as for columns, applied to the row under the press
 				// point.
-				if (newWidth > this.MinimumRowHeight)
+				if (newHeight > this.MinimumRowHeight)
 				{
 					//resize it
-					row.Height = newWidth;
+					row.Height = newHeight;
 
 					//fire the event.
 					if (this.rowHeightChanged != null)
 						this.rowHeightChanged(this, 
 							new Grid.OBMETROGridRowHeightChange(this._cellStart.Y, 
-							previousWidth, newWidth));
+							previousHeight, newHeight));
 
 				}
 			}

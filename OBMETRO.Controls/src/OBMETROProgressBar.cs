@@ -27,10 +27,7 @@ namespace OBMETRO.Controls {
 		private Color _borderColor = Color.Black;
 		private bool _darkBottom = true;
 		private bool _flatColor = false;
-		/// <summary>
-		/// True means hide the text at the minimum, which matches the HideTextIfMinimum property.
-		/// </summary>
-		private bool _textIfNotMin = true;
+		private bool _hideTextIfMinimum = true;
 		private ProgressDisplay _displayType = ProgressDisplay.None;
 		private Orientation _orientation = Orientation.Horizontal;
 		private bool _drawAsBlocks = false;
@@ -75,8 +72,8 @@ namespace OBMETRO.Controls {
 
 		[Description("Do not display the text if the value is the minimum")]
 		public bool HideTextIfMinimum {
-			get { return _textIfNotMin; }
-			set { _textIfNotMin = value; Invalidate(); }
+			get { return _hideTextIfMinimum; }
+			set { _hideTextIfMinimum = value; Invalidate(); }
 		}
 
 		[Description("The maximum value of the control (the full value)")]
@@ -149,30 +146,30 @@ namespace OBMETRO.Controls {
 
 			// Fill length in pixels along the bar. With Width 150, Value 50 and a range of 0 to
 			// 100, this gives 150*50/100 = 75.
-			int pf = (int)((_orientation == Orientation.Horizontal) ? Width : Height) * (_value - _minimum) / (_maximum - _minimum);
+			int barVal = ((_orientation == Orientation.Horizontal) ? Width : Height) * (_value - _minimum) / (_maximum - _minimum);
 			if(_drawAsBlocks) {
-				int w = (int)((_orientation == Orientation.Horizontal) ? Width : Height);
+				int max = (_orientation == Orientation.Horizontal) ? Width : Height;
 				// At least one pixel, so that a bar one pixel thick or less still ends its loops.
-				int h = Math.Max(1, ((_orientation == Orientation.Horizontal) ? Height : Width) - 1);
+				int blockWidth = Math.Max(1, ((_orientation == Orientation.Horizontal) ? Height : Width) - 1);
 
 				// Blocks are square, with a side equal to the thickness less one. The fill is
 				// rounded to whole blocks: it goes up to the next boundary if it passes the
 				// block's midpoint, and that midpoint is nearer when the last block is cut short
 				// by the bar's end.
-				int mm = h;
-				while(mm < pf) mm += (h);
-				mm -= h;
-				int mm2 = mm + h / 2;
-				if(mm + h > w) mm2 = mm + (w - mm) / 2;
-				if(mm2 < pf) pf = mm + h; else pf = mm;
+				int tries = blockWidth;
+				while(tries < barVal) tries += blockWidth;
+				tries -= blockWidth;
+				int mid = tries + blockWidth / 2;
+				if(tries + blockWidth > max) mid = tries + (max - tries) / 2;
+				if(mid < barVal) barVal = tries + blockWidth; else barVal = tries;
 			}
-			// Vertical bars fill from the bottom, so from here on pf is the top edge of the fill,
+			// Vertical bars fill from the bottom, so from here on barVal is the top edge of the fill,
 			// not its length.
-			if(_orientation == Orientation.Vertical) pf = Height - pf;
+			if(_orientation == Orientation.Vertical) barVal = Height - barVal;
 
 
 			// An empty fill: a vertical one has its top edge at the bottom.
-			if(pf == ((_orientation == Orientation.Vertical) ? Height : 0)) {
+			if(barVal == ((_orientation == Orientation.Vertical) ? Height : 0)) {
 				DrawBorder(e.Graphics);
 				DrawText(e.Graphics);
 				return;
@@ -180,57 +177,57 @@ namespace OBMETRO.Controls {
 
 			if(_flatColor) {
 				if(_orientation == Orientation.Horizontal) {
-					using(Brush bar = new SolidBrush(this.BarColor)) e.Graphics.FillRectangle(bar, new Rectangle(0, 0, pf, Height));
-					using(Pen pen = new Pen(this.BorderColor)) e.Graphics.DrawLine(pen, new Point(pf, 0), new Point(pf, this.Height));
+					using(Brush bar = new SolidBrush(this.BarColor)) e.Graphics.FillRectangle(bar, new Rectangle(0, 0, barVal, Height));
+					using(Pen pen = new Pen(this.BorderColor)) e.Graphics.DrawLine(pen, new Point(barVal, 0), new Point(barVal, this.Height));
 				}
 				else {
-					using(Brush bar = new SolidBrush(this.BarColor)) e.Graphics.FillRectangle(bar, new Rectangle(0, pf, Width, Height));
-					using(Pen pen = new Pen(this.BorderColor)) e.Graphics.DrawLine(pen, new Point(0, pf), new Point(this.Width, pf));
+					using(Brush bar = new SolidBrush(this.BarColor)) e.Graphics.FillRectangle(bar, new Rectangle(0, barVal, Width, Height));
+					using(Pen pen = new Pen(this.BorderColor)) e.Graphics.DrawLine(pen, new Point(0, barVal), new Point(this.Width, barVal));
 				}
 			} else {
 				if(_orientation == Orientation.Horizontal) {
 					// The fill is drawn as three bands: a gradient from the back colour in the top
 					// half, solid colour in the next third, and a gradient to a darker shade in
 					// the last third when DarkBottom is set.
-					Rectangle r = new Rectangle(1, 1, pf, Height / 2), f = new Rectangle(1, Height / 2, pf, Height / 3), i = new Rectangle(1, (Height / 3) * 2 + 1, pf, Height / 3 - 1);
-					Color n = this.BackColor, o = n;
-					if(_darkBottom) o = ControlPaint.Dark(this.BarColor);
-					LinearGradientBrush b = new LinearGradientBrush(new Point(1, 1), new Point(1, Height / 2), n, _barColor);
-					e.Graphics.FillRectangle(b, r);
-					b.Dispose();
-					using(Brush bar = new SolidBrush(_barColor)) e.Graphics.FillRectangle(bar, f);
-					b = new LinearGradientBrush(new Point(1, (Height / 3) * 2), new Point(1, Height - 1), this.BarColor, o);
-					e.Graphics.FillRectangle(b, i);
-					b.Dispose();
+					Rectangle outerFillRect = new Rectangle(1, 1, barVal, Height / 2), middleFillRect = new Rectangle(1, Height / 2, barVal, Height / 3), finalFillRect = new Rectangle(1, (Height / 3) * 2 + 1, barVal, Height / 3 - 1);
+					Color outerColor = this.BackColor, outerFinishColor = outerColor;
+					if(_darkBottom) outerFinishColor = ControlPaint.Dark(this.BarColor);
+					LinearGradientBrush outerFill = new LinearGradientBrush(new Point(1, 1), new Point(1, Height / 2), outerColor, _barColor);
+					e.Graphics.FillRectangle(outerFill, outerFillRect);
+					outerFill.Dispose();
+					using(Brush bar = new SolidBrush(_barColor)) e.Graphics.FillRectangle(bar, middleFillRect);
+					outerFill = new LinearGradientBrush(new Point(1, (Height / 3) * 2), new Point(1, Height - 1), this.BarColor, outerFinishColor);
+					e.Graphics.FillRectangle(outerFill, finalFillRect);
+					outerFill.Dispose();
 				} else {
-					Rectangle r = new Rectangle(1, pf, Width / 2, this.Height), f = new Rectangle(Width / 2, pf, Width / 3, this.Height), i = new Rectangle((Width / 3) * 2 + 1, pf, Width / 3 - 1, this.Height);
-					Color n = this.BackColor, o = n;
-					if(_darkBottom) o = ControlPaint.Dark(this.BarColor);
-					LinearGradientBrush b = new LinearGradientBrush(new Point(1, 1), new Point(Width / 2, 1), n, _barColor);
-					e.Graphics.FillRectangle(b, r);
-					b.Dispose();
-					using(Brush bar = new SolidBrush(_barColor)) e.Graphics.FillRectangle(bar, f);
-					b = new LinearGradientBrush(new Point((Width / 3) * 2, 1), new Point(Width - 1, 1), this.BarColor, o);
-					e.Graphics.FillRectangle(b, i);
-					b.Dispose();
+					Rectangle outerFillRect = new Rectangle(1, barVal, Width / 2, this.Height), middleFillRect = new Rectangle(Width / 2, barVal, Width / 3, this.Height), finalFillRect = new Rectangle((Width / 3) * 2 + 1, barVal, Width / 3 - 1, this.Height);
+					Color outerColor = this.BackColor, outerFinishColor = outerColor;
+					if(_darkBottom) outerFinishColor = ControlPaint.Dark(this.BarColor);
+					LinearGradientBrush outerFill = new LinearGradientBrush(new Point(1, 1), new Point(Width / 2, 1), outerColor, _barColor);
+					e.Graphics.FillRectangle(outerFill, outerFillRect);
+					outerFill.Dispose();
+					using(Brush bar = new SolidBrush(_barColor)) e.Graphics.FillRectangle(bar, middleFillRect);
+					outerFill = new LinearGradientBrush(new Point((Width / 3) * 2, 1), new Point(Width - 1, 1), this.BarColor, outerFinishColor);
+					e.Graphics.FillRectangle(outerFill, finalFillRect);
+					outerFill.Dispose();
 				}
 			}
 			// Block gaps are lines drawn in the back colour over the filled area, at the same
 			// spacing used for rounding above.
 			if(_drawAsBlocks) {
 				if(_orientation == Orientation.Horizontal) {
-					int h = Math.Max(1, this.Height - 1);
-					int mm = h;
-					while(mm < pf) {
-						using(Pen pen = new Pen(this.BackColor)) e.Graphics.DrawLine(pen, mm, 1, mm, this.Height - 1);
-						mm += h;
+					int width = Math.Max(1, this.Height - 1);
+					int final = width;
+					while(final < barVal) {
+						using(Pen pen = new Pen(this.BackColor)) e.Graphics.DrawLine(pen, final, 1, final, this.Height - 1);
+						final += width;
 					}
 				} else {
-					int h = Math.Max(1, this.Width - 1);
-					int mm = Height - h;
-					while(mm > pf) {
-						using(Pen pen = new Pen(this.BackColor)) e.Graphics.DrawLine(pen, 1, mm, this.Width - 1, mm);
-						mm -= h;
+					int width = Math.Max(1, this.Width - 1);
+					int final = Height - width;
+					while(final > barVal) {
+						using(Pen pen = new Pen(this.BackColor)) e.Graphics.DrawLine(pen, 1, final, this.Width - 1, final);
+						final -= width;
 					}
 				}
 			}
@@ -246,28 +243,28 @@ namespace OBMETRO.Controls {
 		protected void DrawText(Graphics g) {
 			if(_displayType == ProgressDisplay.None) return;
 			if(Maximum - Minimum == 0) return;
-			if(_value == _minimum && _textIfNotMin) return;
-			string str = string.Empty;
+			if(_value == _minimum && _hideTextIfMinimum) return;
+			string text = string.Empty;
 			switch(_displayType) {
 				case ProgressDisplay.Percent:
 					// With a range of 0 to 200 and Value 50, this shows 25%.
-					str = string.Format("{0}%", (100 * (Value - Minimum) / (Maximum - Minimum)));
+					text = string.Format("{0}%", (100 * (Value - Minimum) / (Maximum - Minimum)));
 					break;
 				case ProgressDisplay.Value:
-					str = string.Format("{0}/{1}", Value, Maximum);
+					text = string.Format("{0}/{1}", Value, Maximum);
 					break;
 				default:
-					str = string.Empty;
+					text = string.Empty;
 					break;
 			}
 
-			SizeF size = g.MeasureString(str, this.Font);
+			SizeF size = g.MeasureString(text, this.Font);
 
 			// Centres the text in the control, whatever the fill length.
-			int t = (int)(this.Height - size.Height) / 2;
-			int l = (int)(this.Width - size.Width) / 2;
+			int y = (int)(this.Height - size.Height) / 2;
+			int x = (int)(this.Width - size.Width) / 2;
 
-			using(Brush fore = new SolidBrush(this.ForeColor)) g.DrawString(str, this.Font, fore, new Point(l, t));
+			using(Brush fore = new SolidBrush(this.ForeColor)) g.DrawString(text, this.Font, fore, new Point(x, y));
 		}
 
 		#endregion

@@ -60,7 +60,7 @@ namespace OBMETRO.Controls {
 			this.grid.TabIndex = 0;
 			this.grid.ColumnWidthChanged += new System.EventHandler<OBMETRO.Controls.Grid.OBMETROGridColumnWidthChange>(this.grid_ColumnWidthChanged);
 			this.grid.RowHeightChanged += new System.EventHandler<OBMETRO.Controls.Grid.OBMETROGridRowHeightChange>(this.grid_RowHeightChanged);
-			this.grid.DimensionsChanged += new System.EventHandler<OBMETRO.Controls.Grid.OBMETROGridDimensionChange>(this.obmetroGrid1_DimensionsChanged);
+			this.grid.DimensionsChanged += new System.EventHandler<OBMETRO.Controls.Grid.OBMETROGridDimensionChange>(this.grid_DimensionsChanged);
 			// 
 			// OBMETROScrollGrid
 			// 

@@ -87,7 +87,7 @@ namespace OBMETRO.Controls {
 		/// Re-raises the grid's event with this control as sender, so subscribers see the scroll
 		/// grid rather than the inner grid.
 		/// </summary>
-		private void obmetroGrid1_DimensionsChanged(object sender, OBMETROGridDimensionChange e) {
+		private void grid_DimensionsChanged(object sender, OBMETROGridDimensionChange e) {
 			if(DimensionChanged != null) DimensionChanged(this, e);
 		}
 

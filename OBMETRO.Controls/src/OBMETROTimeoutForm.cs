@@ -127,7 +127,7 @@ namespace OBMETRO.Controls
 
         public static DialogResult Show(string text, string title, Buttons buttons, bool glassButtons)
         {
-            Buttons btnNone = Buttons.None;
+            Buttons defaultBtn = Buttons.None;
             // For button sets that include a negative choice, the default (and so the timeout
             // result shown on screen) is that choice. Any other set uses the whole set as the
             // default, which matches no single button, so _button stays null.
@@ -135,30 +135,30 @@ namespace OBMETRO.Controls
             {
                 // the minimalistic ones, all form's will have OK/Cancel
                 case Buttons.RetryAbort:
-                    btnNone = Buttons.Abort;
+                    defaultBtn = Buttons.Abort;
                     break;
                 case Buttons.OkayCancel:
-                    btnNone = Buttons.Cancel;
+                    defaultBtn = Buttons.Cancel;
                     break;
                 case Buttons.RetryAbortIgnore:
-                    btnNone = Buttons.Ignore;
+                    defaultBtn = Buttons.Ignore;
                     break;
                 case Buttons.YesNoCanel:
-                    btnNone = Buttons.Cancel;
+                    defaultBtn = Buttons.Cancel;
                     break;
                 case Buttons.YesNo:
-                    btnNone = Buttons.No;
+                    defaultBtn = Buttons.No;
                     break;
                 // This combination of flags is matched before the default case, but it gives the
                 // same result as the default case.
                 case Buttons.Okay | Buttons.Yes | Buttons.No:
-                    btnNone = buttons;
+                    defaultBtn = buttons;
                     break;
                 default:
-                    btnNone = buttons;
+                    defaultBtn = buttons;
                     break;
             }
-            return Show(text, title, buttons, btnNone, DEFAULT_TIME, glassButtons);
+            return Show(text, title, buttons, defaultBtn, DEFAULT_TIME, glassButtons);
         }
 
         public static DialogResult Show(string text, string title, Buttons buttons, Buttons defaultBtn)
@@ -375,42 +375,42 @@ namespace OBMETRO.Controls
             }
             else
             {
-                Button bbutton = new Button();
-                bbutton.Height = BUTTON_HEIGHT;
-                bbutton.Text = "&" + btn.ToString();
-                bbutton.Tag = btn;
+                Button button = new Button();
+                button.Height = BUTTON_HEIGHT;
+                button.Text = "&" + btn.ToString();
+                button.Tag = btn;
 
                 if (btn == def)
                 {
-                    _button = bbutton;
-                    _defText = bbutton.Text;
+                    _button = button;
+                    _defText = button.Text;
                     _button.ForeColor = Color.Blue;
                 }
                 switch (btn)
                 {
                     case Buttons.Abort:
-                        bbutton.DialogResult = DialogResult.Abort;
+                        button.DialogResult = DialogResult.Abort;
                         break;
                     case Buttons.Cancel:
-                        bbutton.DialogResult = DialogResult.Cancel;
+                        button.DialogResult = DialogResult.Cancel;
                         break;
                     case Buttons.Ignore:
-                        bbutton.DialogResult = DialogResult.Ignore;
+                        button.DialogResult = DialogResult.Ignore;
                         break;
                     case Buttons.No:
-                        bbutton.DialogResult = DialogResult.No;
+                        button.DialogResult = DialogResult.No;
                         break;
                     case Buttons.Okay:
-                        bbutton.DialogResult = DialogResult.OK;
+                        button.DialogResult = DialogResult.OK;
                         break;
                     case Buttons.Retry:
-                        bbutton.DialogResult = DialogResult.Retry;
+                        button.DialogResult = DialogResult.Retry;
                         break;
                     case Buttons.Yes:
-                        bbutton.DialogResult = DialogResult.Yes;
+                        button.DialogResult = DialogResult.Yes;
                         break;
                 }
-                return bbutton;
+                return button;
             }
         }
 
