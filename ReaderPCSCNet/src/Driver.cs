@@ -151,7 +151,6 @@ namespace ReaderPCSCNet
 		}
 		public override ulong OpenCard(ulong readerHandle)
 		{
-			ulong ret = 0;
 			SCReader reader = ReaderFromHandle(readerHandle);
 			if (reader != null)
 			{
@@ -178,7 +177,6 @@ namespace ReaderPCSCNet
 					{
 						_handles.Add(card.Handle, card);
 					}
-					ret = card.Handle;
 					// Zero means failure to callers, which holds because NextHandle never hands
 					// out 0 until the counter wraps.
 					return card.Handle;
@@ -190,7 +188,6 @@ namespace ReaderPCSCNet
 		public override byte[] SendAPDU(ulong cardHandle, byte CLA, byte INS, byte P1, byte P2, byte Li, byte Le, byte Lr, byte[] TXBuffer)
 		{
 			APDU apdu;
-			byte[] rawData = new byte[0];
 			SCCard card = CardFromHandle(cardHandle);
 			if (card != null)
 			{
@@ -201,10 +198,7 @@ namespace ReaderPCSCNet
 					return new byte[0];
 				}
 
-				rawData = new byte[apdu.RXData.Length];
-				System.Array.Copy(apdu.RXData, rawData, apdu.RXData.Length);
-				// The full response, including status bytes, is returned rather than the data-only
-				// copy.
+				// The full response, including status bytes, is returned.
 				return apdu.RawRXData;
 			}
 			return new byte[0];
@@ -330,7 +324,6 @@ namespace ReaderPCSCNet
 		}
 		public override ulong OpenReader(int readerNumber)
 		{
-			ulong ret = 0;
 			SCReader reader = ReaderByNumber(readerNumber);
 			if (reader != null)
 			{
@@ -339,7 +332,7 @@ namespace ReaderPCSCNet
 				reader.Protocol = PROTOCOL_UNASSIGNED;
 				// Opening an already open reader hands back its existing handle and does not add
 				// it to the handle table a second time.
-				if (reader.IsOpen == false)
+				if (!reader.IsOpen)
 				{
 					reader.Open();
 					lock (_handles)
@@ -348,7 +341,6 @@ namespace ReaderPCSCNet
 					}
 				}
 
-				ret = reader.Handle;
 				return reader.Handle;
 			}
 
@@ -399,7 +391,7 @@ namespace ReaderPCSCNet
 		}
 		public override string DriverVersion
 		{
-			get { return ("DriverEmbedded"); }
+			get { return "DriverEmbedded"; }
 		}
 		/// <summary>
 		/// Null and empty values are ignored. Duplicates are dropped only on an exact byte-for-byte

@@ -76,9 +76,9 @@ namespace ReaderPCSCNet
 			byte prot = 0;
 			// Protocol 1 must be stored as 0x80 and 2 as 0x81; any other value looks for 0, so it
 			// matches only a stored first byte of 0.
-			if (lookForProtocol == 1u)
+			if (lookForProtocol == Imports.SCARD_PROTOCOL_T0)
 				prot = 0x80;
-			if (lookForProtocol == 2u)
+			if (lookForProtocol == Imports.SCARD_PROTOCOL_T1)
 				prot = 0x81;
 
 			// must match protocol

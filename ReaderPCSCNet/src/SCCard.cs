@@ -92,10 +92,10 @@ namespace ReaderPCSCNet
 
             switch (protocol)
             {
-                case 1:
+                case T0_PROTOCOL:
                     newAtr.Add(0x80);
                     break;
-                case 2:
+                case T1_PROTOCOL:
                     newAtr.Add(0x81);
                     break;
                 default:
@@ -207,8 +207,6 @@ namespace ReaderPCSCNet
 
         internal Boolean Close()
         {
-            Boolean res = false;
-
             if (_cardHandle == IntPtr.Zero)
             {
                 this.LastError = "Card not open";
@@ -227,9 +225,7 @@ namespace ReaderPCSCNet
             _cardSerial = new Byte[] { };
             _state = Imports.SCARD_UNKNOWN;
 
-            res = true;
-
-            return res;
+            return true;
         }
             
 
@@ -377,8 +373,6 @@ namespace ReaderPCSCNet
             sendBuff[2] = apdu.P1;
             sendBuff[3] = apdu.P2;
 
-            Imports.SCARD_IO_REQUEST pioSend = new Imports.SCARD_IO_REQUEST();
-
             if (Protocol == T0_PROTOCOL)
             {
                 // Case 1 under T=0 still sends a P3 byte of 0, making a five-byte header.
@@ -413,9 +407,6 @@ namespace ReaderPCSCNet
                     throw new OBMETROException("T=0 case 4 is invalid");
                 }
 
-                pioSend.dwProtocol = T0_PROTOCOL;
-                pioSend.cbPciLength = 598;
-
                 try
                 {
                     Imports.OBMETROByteA rb = Imports.SendAPDU(_cardHandle, sendBuff, T0_PROTOCOL, i, receiveLength);
@@ -424,7 +415,7 @@ namespace ReaderPCSCNet
                         OBMETRO.SmartCard.Client.SharedHelpers.ByteArrayToHexString(sendBuff, true),
                         OBMETRO.SmartCard.Client.SharedHelpers.ByteArrayToHexString(rb.data, true));
 
-                    if (rb.returnValue == 0)
+                    if (rb.returnValue == Imports.SCARD_S_SUCCESS)
                     {
                         apdu.RawRXData = rb.data;
                         _apduLog.Add(apdu);
@@ -481,11 +472,6 @@ namespace ReaderPCSCNet
                     receiveLength = apdu.NumReturnBytes + apdu.LengthExpected;
                 }
 
-                pioSend.dwProtocol = T1_PROTOCOL;
-                pioSend.cbPciLength = 598;
-                
-                
-
                 try
                 {
                     Imports.OBMETROByteA rb = Imports.SendAPDU(_cardHandle, sendBuff, T1_PROTOCOL, i, receiveLength);
@@ -494,7 +480,7 @@ namespace ReaderPCSCNet
                         OBMETRO.SmartCard.Client.SharedHelpers.ByteArrayToHexString(sendBuff, true),
                         OBMETRO.SmartCard.Client.SharedHelpers.ByteArrayToHexString(rb.data, true));
 
-                    if (rb.returnValue == 0)
+                    if (rb.returnValue == Imports.SCARD_S_SUCCESS)
                     {
                         apdu.RawRXData = rb.data;
                         _apduLog.Add(apdu);
@@ -509,7 +495,7 @@ namespace ReaderPCSCNet
                 }
                 catch (Exception x)
                 {
-                    this.LastError = string.Format("Error sending T0 APDU: msg[{0}] st[{1}] src[{2}]", x.Message, x.StackTrace, x.Source); ;
+                    this.LastError = string.Format("Error sending T0 APDU: msg[{0}] st[{1}] src[{2}]", x.Message, x.StackTrace, x.Source);
                     Tracing.Trace(TraceLevel.Error, LastError);
                     return null;
                 }

@@ -57,7 +57,7 @@ namespace ReaderPCSCNet
 			IntPtr hContext = IntPtr.Zero;
 			// On success hContext receives the new context, which Close later releases.
 			uint retval = Imports.SCardEstablishContext(SCARD_SCOPE_USER, reserved1, reserved2, ref hContext);
-			if (0 != retval)
+			if (Imports.SCARD_S_SUCCESS != retval)
 			{
 				// Nonzero return is a failure; Context keeps its earlier value, so Close is
 				// refused because IsOpen is false.
@@ -94,7 +94,7 @@ namespace ReaderPCSCNet
 			uint retval = Imports.SCardReleaseContext((IntPtr)Context);
 			// A failed release is traced but the reader still ends closed, so Close is never
 			// retried on the same context.
-			if (retval != 0)
+			if (retval != Imports.SCARD_S_SUCCESS)
 			{
 				LastError = Imports.ErrorString(retval);
 				Tracing.Trace(TraceLevel.Verbose, LastError);
