@@ -565,7 +565,6 @@ namespace OBMETRO.SmartCard.Client.Online
                         catch (Exception)
                         {
                             // restart reconnect thread
-                            _reconnectThread = null;
                             _reconnectThread = new Thread(this.ReconnectRunner);
 
                             _reconnectThread.IsBackground = true;
@@ -653,7 +652,7 @@ namespace OBMETRO.SmartCard.Client.Online
                         return;
                     }
 
-                    catch (System.Net.WebException) { };
+                    catch (System.Net.WebException) { }
                 }
 
                 _serverDateTime = DateTime.UtcNow;
@@ -916,7 +915,7 @@ namespace OBMETRO.SmartCard.Client.Online
                 {
                     // The interval is shown in whole seconds, rounded down. For example, 30000 ms
                     // shows 30 and 1500 ms shows 1.
-                    show(this, new PluginMessageEventArgs(this, string.Format("Reconnecting in {0} seconds.", Math.Floor((double)sleep / 1000.0))));
+                    show(this, new PluginMessageEventArgs(this, string.Format("Reconnecting in {0} seconds.", Math.Floor(sleep / 1000.0))));
                 }
 
                 Thread.Sleep(sleep);
@@ -1274,15 +1273,12 @@ namespace OBMETRO.SmartCard.Client.Online
                     // save card serial to payload
                     payload.CardSerial = cardSerial;
 
-                    // save transaction id
-                    Guid? tranID = payload.TransactionID;
 
                     // dump request to server
                     var cmds = _sync.CardInserted(payload.CardSerial, cardATR, this.StationID, readerID);
 
                     // assign back
                     payload.CommandList = cmds;
-                    payload.TransactionID = tranID.Value;
 
                     // Processing starts at stage 1 of 1. ProcessCommandList increments StageAt on
                     // each round.

@@ -119,20 +119,20 @@ namespace OBMETRO.SmartCard.Client.Online
                     {
                         try
                         {
-                            RegistryKey LHKCU = Registry.CurrentUser;
-                            using (RegistryKey IeSettings = LHKCU.OpenSubKey(INTERNET_SETTINGS_KEY, false))
-                            if (IeSettings != null)
+                            RegistryKey currentUser = Registry.CurrentUser;
+                            using (RegistryKey internetSettings = currentUser.OpenSubKey(INTERNET_SETTINGS_KEY, false))
+                            if (internetSettings != null)
                             {
                                 // When ProxyEnable is off, the route falls back to the system
                                 // proxy and UseRegistryProxy is cleared, so Description then
                                 // reports "System Proxy" rather than the registry route.
-                                bool ret = SharedHelpers.RegReadBool(IeSettings, PROXY_ENABLE_NAME, false);
-                                if (ret)
+                                bool proxyEnabled = SharedHelpers.RegReadBool(internetSettings, PROXY_ENABLE_NAME, false);
+                                if (proxyEnabled)
                                 {
                                     // ProxyAddress is overwritten with the registry's ProxyServer
                                     // value, so after a registry probe the constructor's "System"
                                     // placeholder no longer holds the address.
-                                    ProxyAddress         = (string)IeSettings.GetValue(PROXY_SERVER_NAME);
+                                    ProxyAddress         = (string)internetSettings.GetValue(PROXY_SERVER_NAME);
                                     _sync.Proxy          = new System.Net.WebProxy(ProxyAddress);
                                 }
                                 else
@@ -140,9 +140,9 @@ namespace OBMETRO.SmartCard.Client.Online
                                     UseRegistryProxy     = false;
                                     _sync.Proxy          = WebRequest.GetSystemWebProxy();
                                 }
-                                IeSettings.Close();
+                                internetSettings.Close();
                             }
-                            LHKCU.Close();
+                            currentUser.Close();
                         }
                         catch (Exception ex)
                         {
@@ -165,7 +165,7 @@ namespace OBMETRO.SmartCard.Client.Online
                     byte[][] data = _sync.GetCardATRData();
                     // A connection counts as reached only when at least one ATR entry comes back;
                     // an empty array from a reachable service still leaves Connected false.
-                    Connected = (data.Length > 0) ? true : false;
+                    Connected = data.Length > 0;
                 }
                 catch (Exception ex)
                 {
@@ -183,7 +183,7 @@ namespace OBMETRO.SmartCard.Client.Online
                     _sync.ProxyAddress = ProxyAddress;
                     _sync.DetermineProxy();
                     byte[][] data = _sync.GetCardATRData();
-                    Connected = (data.Length > 0) ? true : false;
+                    Connected = data.Length > 0;
                 }
                 catch (Exception ex)
                 {
@@ -203,7 +203,7 @@ namespace OBMETRO.SmartCard.Client.Online
                     // DetermineProxy, unlike the two proxied branches.
                     _sync.ProxyAddress = null;
                     byte[][] data = _sync.GetCardATRData();
-                    Connected = (data.Length > 0) ? true : false;
+                    Connected = data.Length > 0;
                 }
                 catch (Exception ex)
                 {
