@@ -17,7 +17,7 @@ namespace OBMETRO.SmartCard.Client.Controls
 		private Color _borderColor = Color.Black;
 		private bool _darkBottom = true;
 		private bool _flatColor = false;
-		private bool _textIfNotMin = true;
+		private bool _hideTextIfMinimum = true;
 		private ProgressDisplay _displayType = ProgressDisplay.None;
 		private Orientation _orientation = Orientation.Horizontal;
 		private bool _drawAsBlocks = false;
@@ -108,10 +108,10 @@ namespace OBMETRO.SmartCard.Client.Controls
   [Description("Do not display the text if the value is the minimum")]
   public bool HideTextIfMinimum
 		{
-			get { return _textIfNotMin; }
+			get { return _hideTextIfMinimum; }
 			set
 			{
-				_textIfNotMin = value;
+				_hideTextIfMinimum = value;
 				Invalidate();
 			}
 		}
@@ -445,9 +445,7 @@ namespace OBMETRO.SmartCard.Client.Controls
 			// Returns early on an empty range, which also guards the division in the percent text.
 			if(this.Maximum - this.Minimum == 0) return;
 
-			// The HideTextIfMinimum property reads and writes this field. When true, no text shows
-			// at the minimum.
-			if( _value == _minimum && _textIfNotMin) return;
+			if( _value == _minimum && _hideTextIfMinimum) return;
 
 			string text = string.Empty;
 

@@ -134,21 +134,21 @@ namespace OBMETRO.SmartCard.Client.Plugins
             List<SmartcardCommand> commands = new List<SmartcardCommand>();
             if (message.Equals(CommandMessages.MSG_READING_DONE, StringComparison.OrdinalIgnoreCase))
                 commands.Add(RefreshDisplayCommand(payload));
-            SmartcardCommand o = new SmartcardCommand();
+            SmartcardCommand command = new SmartcardCommand();
             if (isError || CommandMessages.IsMessageAnError(message))
-                o.SetCommandType(CommandType.Message_Error);
+                command.SetCommandType(CommandType.Message_Error);
             else
-                o.SetCommandType(CommandType.Message_Info);
-            o.Message = message;
-            o.SerialNumber = payload.CardSerial;
-            o.TransactionID = payload.TransactionID;
-            commands.Add(o);
+                command.SetCommandType(CommandType.Message_Info);
+            command.Message = message;
+            command.SerialNumber = payload.CardSerial;
+            command.TransactionID = payload.TransactionID;
+            commands.Add(command);
 
-            o = new SmartcardCommand();
-            o.SetCommandType(CommandType.End_Conversation);
-            o.SerialNumber = payload.CardSerial;
-            o.TransactionID = payload.TransactionID;
-            commands.Add(o);
+            command = new SmartcardCommand();
+            command.SetCommandType(CommandType.End_Conversation);
+            command.SerialNumber = payload.CardSerial;
+            command.TransactionID = payload.TransactionID;
+            commands.Add(command);
 
             return commands.ToArray();
         }

@@ -959,7 +959,7 @@ namespace OBMETRO.SmartCard.Client.Plugins.Json
         }
         #endregion Client Widget Web Services
 
-        #region Client Personersalisation Web Services
+        #region Client Personalisation Web Services
 
         /// <summary>
         /// Returns false both for a server refusal and for a failed call.
@@ -1058,7 +1058,7 @@ namespace OBMETRO.SmartCard.Client.Plugins.Json
             return null;
         }
 
-        #endregion Client Personersalisation Web Services
+        #endregion Client Personalisation Web Services
 
     }
 

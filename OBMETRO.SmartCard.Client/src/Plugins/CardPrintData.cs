@@ -95,22 +95,22 @@ namespace OBMETRO.SmartCard.Client.Plugins
 		{
 			get
 			{
-				int r = 0;
+				int count = 0;
 				if (_circles != null)
-					r += _circles.Length;
+					count += _circles.Length;
 				if (_images != null)
-					r += _images.Length;
+					count += _images.Length;
 				if (_lines != null)
-					r += _lines.Length;
+					count += _lines.Length;
 				if (_qrcodes != null)
-					r += _qrcodes.Length;
+					count += _qrcodes.Length;
 				if (_rects != null)
-					r += _rects.Length;
+					count += _rects.Length;
 				if (_texts != null)
-					r += _texts.Length;
+					count += _texts.Length;
 				if (_triangles != null)
-					r += _triangles.Length;
-				return r;
+					count += _triangles.Length;
+				return count;
 			}
 		}
 	}
