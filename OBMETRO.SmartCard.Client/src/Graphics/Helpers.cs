@@ -145,12 +145,12 @@ namespace OBMETRO.SmartCard.Client.Graphics
 		[Description("Loads an Icon from and named resource.")]
 		public static Icon IconFromResource(Assembly assembly, string resourceName)
 		{
-            string found = FindResource(assembly, resourceName);
-            if (!string.IsNullOrEmpty(found))
+            string sFound = FindResource(assembly, resourceName);
+            if (!string.IsNullOrEmpty(sFound))
             {
                 // The stream stays open because GDI+ needs it for the lifetime of the Icon or
                 // Bitmap built from it.
-                Stream resource = assembly.GetManifestResourceStream(found);
+                Stream resource = assembly.GetManifestResourceStream(sFound);
                 if (resource != null)
                     return new Icon(resource);
             }
@@ -160,10 +160,10 @@ namespace OBMETRO.SmartCard.Client.Graphics
         [Description("Loads an Image from and named resource.")]
         public static Bitmap ImageFromResource(Assembly assembly, string resourceName)
         {
-            string found = FindResource(assembly, resourceName);
-            if (!string.IsNullOrEmpty(found))
+            string sFound = FindResource(assembly, resourceName);
+            if (!string.IsNullOrEmpty(sFound))
             {
-                Stream resource = assembly.GetManifestResourceStream(found);
+                Stream resource = assembly.GetManifestResourceStream(sFound);
                 if (resource != null)
                     return new Bitmap(resource);
             }
@@ -174,10 +174,10 @@ namespace OBMETRO.SmartCard.Client.Graphics
         public static Bitmap ImageFromResource(Assembly assembly, string resourceName, Control img)
         {
             Bitmap bmp = null;
-            string found = FindResource(assembly, resourceName);
-            if (!string.IsNullOrEmpty(found))
+            string sFound = FindResource(assembly, resourceName);
+            if (!string.IsNullOrEmpty(sFound))
             {
-                Stream resource = assembly.GetManifestResourceStream(found);
+                Stream resource = assembly.GetManifestResourceStream(sFound);
                 if (resource != null)
                     bmp = new Bitmap(resource);
             }
